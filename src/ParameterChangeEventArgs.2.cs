@@ -1,0 +1,10 @@
+using Camel.MIDI;
+using Camel.DataManagement;
+
+namespace Camel
+{
+    /// <summary>
+    /// Event shape used to pass a ParameterChangeEventArgs to subscribers.
+    /// </summary>
+    public delegate void ParameterChangeEventHandler(object sender, ParameterChangeEventArgs e);
+}
