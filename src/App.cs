@@ -110,7 +110,7 @@ namespace Camel
             SystemEvents.PowerModeChanged += new PowerModeChangedEventHandler( SystemEvents_PowerModeChanged );
 
             // パラメータファイルの読み込みに失敗したら.
-            if ( MemoryFile.Load() != MemoryFile.ErrorCode.OK ) {
+            if ( MemoryFile.Load() != FileStatus.Complete ) {
                 Alert.Alert.ShowParamFileBroken();
             }
 
@@ -167,7 +167,7 @@ namespace Camel
         private void MIDIConnectComplete(object sender, ConnectCompleteEventArgs e) {
             // A firmware check needs the device version, so it is only requested after a
             // successful connection.
-            if (e.Status == ConnectionState.CONNECTION_OK) { // 禅は通常モードだったら、まず最新ファームを問い合わせる.
+            if (e.Status == ConnectEventStatus.Success) { // 禅は通常モードだったら、まず最新ファームを問い合わせる.
                 // ファーム更新お知らせの確認を行う設定だったら.
                 if ( AppSetting.Instance().IsFirmwareUpdateNotificationEnabled ) {
                     CheckFirmwareUpdate();

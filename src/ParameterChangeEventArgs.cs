@@ -7,7 +7,7 @@ namespace Camel
     public class ParameterChangeEventArgs : EventArgs
     {
         // 変更があったセクション
-        public Section Section { get; private set; }
+        public MIDI.Section Section { get; private set; }
 
         // 変更があったチャンネル
         public int Channel { get; private set; }
@@ -19,12 +19,12 @@ namespace Camel
         /// Section.NONE and -1 mean no specific section, channel or parameter.
         /// </summary>
         public ParameterChangeEventArgs() {
-            Section = Section.NONE;
+            Section = MIDI.Section.NONE;
             Channel = -1;
             Parameter = -1;
         }
 
-        public ParameterChangeEventArgs(Section section, int ch, int param) {
+        public ParameterChangeEventArgs(MIDI.Section section, int ch, int param) {
             Section   = section;
             Channel   = ch;
             Parameter = param;

@@ -6,8 +6,6 @@ using System.Net.Cache;
 using System.Windows.Threading;
 using System.IO;
 using System.Windows;
-using Camel.GUI;
-using Camel.GUI.Alert;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using Camel.Resource;

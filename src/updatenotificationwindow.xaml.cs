@@ -6,7 +6,6 @@ using System.Windows.Resources;
 using System.Windows.Markup;
 using Camel.Setting;
 using Camel.Resource;
-using Camel.GUI.Alert;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;

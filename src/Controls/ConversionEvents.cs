@@ -1,5 +1,7 @@
 namespace Camel.Controls
 {
+    // These events return a value; with several subscribers only the last one's result is used.
+
     /// <summary>
     /// ConvertTextToValueイベント用ハンドラ
     /// </summary>

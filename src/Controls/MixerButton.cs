@@ -22,7 +22,7 @@ namespace Camel.Controls
         #region Property
 
         public double Scale { get; set; }
-        public Section Section { get; set; }
+        public MIDI.Section Section { get; set; }
         public byte Channel { get; set; }
         public byte Parameter { get; set; }
 
@@ -38,7 +38,7 @@ namespace Camel.Controls
         public MixerButton()
         {
             Scale = 1.0;
-            Section = Section.NONE;
+            Section = MIDI.Section.NONE;
             Channel = 0x0;
             Parameter = 0x0;
             IsToggleEnabled = false;

@@ -11,14 +11,6 @@ namespace Camel.Controls
 {
     #region SliderEventHandler
     /// <summary>
-    /// These events return a value; with several subscribers only the last one's result is used.
-    /// </summary>
-    public delegate double ProcessNewValueEventHandler(Object sender, ProcessNewValueEventArgs e);
-    public delegate double ProcessThumbPositionEventHandler(Object sender, ProcessThumbPositionEventArgs e);
-    public delegate string ConvertValueToTextEventHandler(Object sender, ConvertValueToTextEventArgs e);
-    public delegate double ConvertTextToValueEventHandler(Object sender, ConvertTextToValueEventArgs e);
-
-    /// <summary>
     /// In UpdateValue, Current is the thumb position, Start is Minimum and Length is TrackLength.
     /// The parameterless form leaves all three NaN.
     /// </summary>
@@ -397,7 +389,7 @@ namespace Camel.Controls
         public bool IsIntegerValue { get; set; }
 
         public double Scale { get; set; }
-        public Section Section { get; set; }
+        public MIDI.Section Section { get; set; }
         public byte Channel { get; set; }
         public byte Parameter { get; set; }
 

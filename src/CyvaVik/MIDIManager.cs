@@ -434,7 +434,7 @@ namespace CyvaVik
             // is taken once, so the scan covers exactly the bytes present at this point.
             for (int i = 0; i < cnt; i++)
             {
-                if (_rcvBuffer[i] == MIDIConstants.SYSEX_START)// 240
+                if (_rcvBuffer[i] == SysExConst.SYS_EX_STATUS)// 240
                 {
                     // SYSEXの開始フラグを検出したら、SYSEXの終了バイト（f7）が検出されるまでを繰り返す。
                     for (int j = i; j < cnt; j++)
@@ -445,7 +445,7 @@ namespace CyvaVik
                         // byte without seeing the end byte. Example: a buffer holding a start byte
                         // and two data bytes, with i = 0, ends with j = 2 and readLength = 3, and
                         // those three bytes are kept for the next call.
-                        if (j >= cnt - 1 && _rcvBuffer[j] != MIDIConstants.SYSEX_END)// 247
+                        if (j >= cnt - 1 && _rcvBuffer[j] != SysExConst.EOX)// 247
                         {
                             // SYSEXの終了が来ていない。
                             // 次のデータを受信するために、現時点での_rcvBufferを残しておき、
@@ -464,7 +464,7 @@ namespace CyvaVik
                             //次のデータ引渡しがあるまで、繰り返し
                             return;
                         }
-                        else if (_rcvBuffer[j] == MIDIConstants.SYSEX_END)
+                        else if (_rcvBuffer[j] == SysExConst.EOX)
                         {
                             // SYSEXの終了を検出
                             AnalyzeReceiveData(_rcvBuffer, (ushort)i, readLength);
@@ -497,10 +497,10 @@ namespace CyvaVik
             // Only exclusive and universal non-real-time messages are acted on. Any other type,
             // and any function code or sub ID reported as no data, is dropped without notice.
             SysExType_t sysExType = _messageHandler.AnalyzeSysExType(data, startIndex, length, ref retStatus);
-            if (sysExType == SysExType_t.SYS_EX_TYPE_EXCLUSIVE)
+            if (sysExType == SysExType_t.SYS_EX_TYPE_NORMAL)
             {
                 FunctionCode_t functionCode = _messageHandler.AnalyzeSysExFunctionCode(data, startIndex, length, ref retStatus);
-                if (functionCode != FunctionCode_t.FUNC_CODE_NO_DATA)
+                if (functionCode != FunctionCode_t.FUNC_CODE_EX_UNKNOWN)
                 {
                     retStatus = ReceiveSysExMessageProcess(functionCode, data, startIndex, length);
                 }
@@ -508,7 +508,7 @@ namespace CyvaVik
             else if (sysExType == SysExType_t.SYS_EX_TYPE_UNIV_NON_RT)
             {
                 UnivSysExSubID_t subID = _messageHandler.AnalyzeUniversalSysExSubID(data, startIndex, length, ref retStatus);
-                if (subID != UnivSysExSubID_t.UNIV_SYS_EX_SUB_ID_NO_DATA)
+                if (subID != UnivSysExSubID_t.UNIV_SYS_EX_UNKNOWN)
                 {
                     retStatus = ReceiveUniversalSysExMessageProcess(subID, data, startIndex, length);
                 }
@@ -978,7 +978,7 @@ namespace CyvaVik
 
                 // A factory reset goes out as a parameter change: CONTROL section, channel 0, INIT
                 // parameter, value 0. _currentState stays Idle during this call.
-                MIDIPacket_t packet = _messageHandler.AllocateParameterChangeMessage((byte)Section.CONTROL, 0, (byte)PrmControl.INIT, 0);
+                MIDIPacket_t packet = _messageHandler.AllocateParameterChangeMessage((byte)Section.CONTROL, 0, (byte)PrmControl.FACTORY_RESET, 0);
 
                 _asyncCompletinBlock = completion;
 
@@ -1581,7 +1581,7 @@ namespace CyvaVik
             {
                 // Outputs map to consecutive section numbers. Example: the third output, i = 2,
                 // uses MIXER_INPUT + 2.
-                Section section = (Section)((byte)Section.MIXER_INPUT + i);
+                Section section = (Section)((byte)Section.INPUT_MAIN + i);
 
                 for (byte j = 0; j < MixerParameter.Instance.Mixer.Input.Output[i].MixerUnits.Length; j++)
                 {
@@ -1597,7 +1597,7 @@ namespace CyvaVik
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, j,
-                        (byte)PrmInput.MIX, MixerParameter.GetInputMixLevel(section, j)));
+                        (byte)PrmInput.LEVEL, MixerParameter.GetInputMixLevel(section, j)));
 
                     //EFXセンド
                     if (i < 1)
@@ -1605,7 +1605,7 @@ namespace CyvaVik
                         handler.AppendEditBufferUnit
                             (ref editsBuffer, handler.CreateEditBufferUnit
                             (section, j,
-                            (byte)PrmInput.EFX_SEND, MixerParameter.GetInputEfxSend(section, j)));
+                            (byte)PrmInput.FXSEND1, MixerParameter.GetInputEfxSend(section, j)));
                     }
 
                     //ミュート
@@ -1621,7 +1621,7 @@ namespace CyvaVik
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, j,
-                        (byte)PrmInput.ON_OFF, point));
+                        (byte)PrmInput.MUTE, point));
 
                     //ソロ
                     handler.AppendEditBufferUnit
@@ -1638,7 +1638,7 @@ namespace CyvaVik
 
             for (byte i = 0; i < MixerParameter.Instance.Mixer.Playback.Output.Length; i++)
             {
-                Section section = (Section)((byte)Section.MIXER_PLAYBACK + i);
+                Section section = (Section)((byte)Section.PLAYBACK_MAIN + i);
 
                 for (byte j = 0; j < MixerParameter.Instance.Mixer.Playback.Output[i].MixerUnits.Length; j++)
                 {
@@ -1654,7 +1654,7 @@ namespace CyvaVik
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, j,
-                        (byte)PrmPlayback.MIX, MixerParameter.GetPlaybackMixLevel(section, j)));
+                        (byte)PrmPlayback.LEVEL, MixerParameter.GetPlaybackMixLevel(section, j)));
 
                     //EFXセンド
                     if (i < 1)
@@ -1662,7 +1662,7 @@ namespace CyvaVik
                         handler.AppendEditBufferUnit
                             (ref editsBuffer, handler.CreateEditBufferUnit
                             (section, j,
-                            (byte)PrmPlayback.EFX_SEND, MixerParameter.GetPlaybackEfxSend(section, j)));
+                            (byte)PrmPlayback.FXSEND1, MixerParameter.GetPlaybackEfxSend(section, j)));
                     }
 
                     //ミュート
@@ -1678,7 +1678,7 @@ namespace CyvaVik
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, j,
-                        (byte)PrmPlayback.ON_OFF, point));
+                        (byte)PrmPlayback.MUTE, point));
 
                     //ソロ
                     handler.AppendEditBufferUnit
@@ -1709,13 +1709,13 @@ namespace CyvaVik
                 //ミュート
                 handler.AppendEditBufferUnit
                     (ref editsBuffer, handler.CreateEditBufferUnit
-                        (Section.MASTER, i, (byte)PrmMaster.ON_OFF,
+                        (Section.MASTER, i, (byte)PrmMaster.MUTE,
                          MixerParameter.GetMasterMute(i)));
 
                 //エフェクトリターン
                 handler.AppendEditBufferUnit
                     (ref editsBuffer, handler.CreateEditBufferUnit
-                        (Section.MASTER, i, (byte)PrmMaster.EFX_RETURN,
+                        (Section.MASTER, i, (byte)PrmMaster.FXRETURN1,
                          MixerParameter.GetEfxReturn(i)));
 
                 // Loopback is sent for master unit 0 only.
@@ -1724,7 +1724,7 @@ namespace CyvaVik
                     //ループバック
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
-                            (Section.MASTER, i, (byte)PrmMaster.LOOP_BACK,
+                            (Section.MASTER, i, (byte)PrmMaster.LOOPBACK,
                              MixerParameter.GetLoopBack(i)));
                 }
             }
@@ -1746,7 +1746,7 @@ namespace CyvaVik
 
             //電話に送る番地
             handler.AppendEditBufferUnit(ref editsBuffer, handler.CreateEditBufferUnit
-                (Section.CONTROL, (byte)0, (byte)PrmControl.PHONE2_ASSIGNED_NUMBER, (ushort)MixerParameter.GetPhone2AssignedNumber()));
+                (Section.CONTROL, (byte)0, (byte)PrmControl.PHONES2_SELECT, (ushort)MixerParameter.GetPhone2AssignedNumber()));
 
             // MIDI送信
             SharedMIDIManager.SendSysexEditBuffer(editsBuffer, null, null);
@@ -1763,7 +1763,7 @@ namespace CyvaVik
             {
                 // Unlike SendMemoryParameters, mute goes out as stored, without the solo override,
                 // and no EFX send is included.
-                Section section = (Section)((byte)Section.MIXER_INPUT + (byte)outputNo);
+                Section section = (Section)((byte)Section.INPUT_MAIN + (byte)outputNo);
 
                 for (byte i = 0; i < MixerParameter.Instance.Mixer.Input.Output[outputNo].MixerUnits.Length; i++)
                 {
@@ -1777,13 +1777,13 @@ namespace CyvaVik
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, i,
-                        (byte)PrmInput.MIX, MixerParameter.GetInputMixLevel(section, i)));
+                        (byte)PrmInput.LEVEL, MixerParameter.GetInputMixLevel(section, i)));
 
                     //ミュート
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, i,
-                        (byte)PrmInput.ON_OFF, MixerParameter.GetMixerInputMute(section, i)));
+                        (byte)PrmInput.MUTE, MixerParameter.GetMixerInputMute(section, i)));
 
                     //ソロ
                     handler.AppendEditBufferUnit
@@ -1798,7 +1798,7 @@ namespace CyvaVik
 
             if (outputNo < MixerParameter.Instance.Mixer.Playback.Output.Length)
             {
-                Section section = (Section)((byte)Section.MIXER_PLAYBACK + (byte)outputNo);
+                Section section = (Section)((byte)Section.PLAYBACK_MAIN + (byte)outputNo);
 
                 for (byte i = 0; i < MixerParameter.Instance.Mixer.Playback.Output[outputNo].MixerUnits.Length; i++)
                 {
@@ -1812,13 +1812,13 @@ namespace CyvaVik
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, i,
-                        (byte)PrmPlayback.MIX, MixerParameter.GetPlaybackMixLevel(section, i)));
+                        (byte)PrmPlayback.LEVEL, MixerParameter.GetPlaybackMixLevel(section, i)));
 
                     //ミュート
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, i,
-                        (byte)PrmPlayback.ON_OFF, MixerParameter.GetMixerPlaybackMute(section, i)));
+                        (byte)PrmPlayback.MUTE, MixerParameter.GetMixerPlaybackMute(section, i)));
 
                     //ソロ
                     handler.AppendEditBufferUnit
@@ -1859,11 +1859,11 @@ namespace CyvaVik
             {
                 ret = ValidatingParameterValuePreamp((PrmPreAmp)editBufferUnit.paramNumber, ret);
             }
-            else if (editBufferUnit.section >= (byte)Section.MIXER_INPUT && editBufferUnit.section <= (byte)(Section.MIXER_INPUT + 9))
+            else if (editBufferUnit.section >= (byte)Section.INPUT_MAIN && editBufferUnit.section <= (byte)(Section.INPUT_MAIN + 9))
             {
                 ret = ValidatingParameterValueInputMixer((PrmInput)editBufferUnit.paramNumber, ret);
             }
-            else if (editBufferUnit.section >= (byte)Section.MIXER_PLAYBACK && editBufferUnit.section <= (byte)(Section.MIXER_PLAYBACK + 9))
+            else if (editBufferUnit.section >= (byte)Section.PLAYBACK_MAIN && editBufferUnit.section <= (byte)(Section.PLAYBACK_MAIN + 9))
             {
                 ret = ValidatingParameterValuePlaybackMixer((PrmPlayback)editBufferUnit.paramNumber, ret);
             }
@@ -1923,7 +1923,7 @@ namespace CyvaVik
 
         private static ushort ValidatingParameterValueMaster(PrmMaster paramNumber, ushort value)
         {
-            if (paramNumber <= PrmMaster.LOOP_BACK)
+            if (paramNumber <= PrmMaster.LOOPBACK)
             {
                 if (value != 0)
                 {

@@ -7,15 +7,6 @@ using System.Windows;
 
 namespace Camel.DataManagement
 {
-    public enum FileStatus
-    {
-        Complete,           // 完了
-        Lock,               // アクセスできない
-        Cancel,             // ユーザのキャンセル
-        SaveError,          // 何かファイル関係で保存に失敗
-        InvalidFile         // ファイルの種別が不正
-    };
-
     /// <summary>
     /// パラメタを保存したファイルを管理するクラス
     /// ファイルパスは、これらのクラスが管理する

@@ -82,7 +82,7 @@ namespace Camel.ViewModel
                         // even if the send does not reach a device.
                         this.ClockSource = (ClockSource)value;
                         OnPropertyChanged("ClockSource");
-                        MIDIManager.SendParameterChange(Section.System, (byte)0, (byte)12, value);
+                        MIDIManager.SendParameterChange(MIDI.Section.CONTROL, (byte)0, (byte)12, value);
                     },
                     param => true
                 );

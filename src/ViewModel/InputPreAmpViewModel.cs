@@ -511,7 +511,7 @@ namespace Camel.ViewModel
                     AutoGain[i] = BlinkState.Stop;
                     if (needSendCommand)
                     {
-                        MIDIManager.SendParameterChange(Section.MIX_SETTING_2, (byte)i, (byte)1, 0);
+                        MIDIManager.SendParameterChange(MIDI.Section.PREAMP, (byte)i, (byte)1, 0);
                     }
                 }
             }

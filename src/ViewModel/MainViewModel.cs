@@ -332,7 +332,7 @@ namespace Camel.ViewModel
                             // the views refresh, so the screen and the device stay in step.
                             // Unknown command strings and save success show nothing.
                             var result = MixerParameter.Load();
-                            if (result == FileStatus.Success)
+                            if (result == FileStatus.Complete)
                             {
                                 MIDIManager.SendMemoryParameters();
                                 UpdateProperties();

@@ -151,7 +151,7 @@ namespace Camel.ViewModel
                                 if (MainViewModel.Instance.UpsamplingEnabled)
                                 {
                                     MainViewModel.UpdateUpsampling(false);
-                                    MIDIManager.SendParameterChange(Section.EFFECT_11, (byte)0, (byte)PrmParam30.UPSAMPLING, MixerParameter.GetUpsamplingEnabled());
+                                    MIDIManager.SendParameterChange(MIDI.Section.CONTROL, (byte)0, (byte)PrmControl.UPSAMPLING, MixerParameter.GetUpsamplingEnabled());
                                 }
 
                                 // Data holds the state before the click, so the stored value is
@@ -318,7 +318,7 @@ namespace Camel.ViewModel
             if (MixerParameter.GetMasterMute(0) != 0)
             {
                 MixerParameter.SetMasterMute(0, 0);
-                MIDIManager.SendParameterChange(Section.MASTER_16, (byte)0,
+                MIDIManager.SendParameterChange(MIDI.Section.MASTER, (byte)0,
                     (byte)PrmMaster.MUTE,
                     MixerParameter.GetMasterMute(0)
                 );

@@ -263,7 +263,7 @@ namespace Camel.ViewModel
         private int SaveMemory(int ch)
         {
             FileStatus status = MixerParameter.SaveMemory(ch);
-            if (status != FileStatus.NoError)
+            if (status != FileStatus.Complete)
             {
                 Alert.Alert.ShowFailedToWriteParamFile();
                 return 1;
@@ -326,7 +326,7 @@ namespace Camel.ViewModel
 
                     // Update Upsampling state
 					if (action == LoadActiion.DisableUpsampling)
-    					MIDIManager.SendParameterChange(Section.EFFECT_11, (byte)0, (byte)PrmParam30.UPSAMPLING, 0);
+    					MIDIManager.SendParameterChange(MIDI.Section.CONTROL, (byte)0, (byte)PrmControl.UPSAMPLING, 0);
                     
                     // Returns 0 before this work runs, so the LEDs change before parameters are
                     // sent. Only the wait runs on a pool thread; the send, the event and

@@ -86,12 +86,12 @@ namespace Camel.ViewModel
                             this.PlaybackPhase[c.Channel] = b;
 
                             MIDIManager.SendParameterChange(
-                                Section.PlaybackMixer,
+                                MIDI.Section.PLAYBACK_MAIN,
                                 c.Channel,
                                 c.Parameter,
                                 MixerParameter.GetPlaybackPhase((int)c.Channel));
                             MIDIManager.SendParameterChange(
-                                Section.PlaybackMixer,
+                                MIDI.Section.PLAYBACK_MAIN,
                                 (byte)(c.Channel + 1),
                                 c.Parameter,
                                 MixerParameter.GetPlaybackPhase((int)c.Channel));
@@ -124,7 +124,7 @@ namespace Camel.ViewModel
                             double d = (double)c.Data;
                             // This relies on Section ordering: PlaybackMixer and every section
                             // after it take the playback path.
-                            if (c.Section >= Section.PlaybackMixer)
+                            if (c.Section >= MIDI.Section.PLAYBACK_MAIN)
                             {
                                 // Reading back after the write sends the Q8_6 value as converted,
                                 // not the raw double.
@@ -133,12 +133,12 @@ namespace Camel.ViewModel
                                 // Uses the fixed playback section rather than c.Section, and
                                 // repeats the value for the paired channel.
                                 MIDIManager.SendParameterChange(
-                                    Section.PlaybackMixer,
+                                    MIDI.Section.PLAYBACK_MAIN,
                                     c.Channel,
                                     c.Parameter,
                                     MixerParameter.GetPlaybackEfxSend((int)c.Channel));
                                 MIDIManager.SendParameterChange(
-                                    Section.PlaybackMixer,
+                                    MIDI.Section.PLAYBACK_MAIN,
                                     (byte)(c.Channel + 1),
                                     c.Parameter,
                                     MixerParameter.GetPlaybackEfxSend((int)c.Channel));
@@ -151,7 +151,7 @@ namespace Camel.ViewModel
                                 // Input sends address one channel. The last argument is true only
                                 // for channel 8, whose setter also writes channel 9.
                                 MIDIManager.SendParameterChange(
-                                    Section.InputMixer,
+                                    MIDI.Section.INPUT_MAIN,
                                     c.Channel,
                                     c.Parameter,
                                     MixerParameter.GetInputEfxSend((int)c.Channel),
@@ -183,7 +183,7 @@ namespace Camel.ViewModel
                             // on the cast, and null fails at c.Data.
                             IMixerControl c = (IMixerControl)param;
                             double d = (double)c.Data;
-                            if (c.Section >= Section.PlaybackMixer)
+                            if (c.Section >= MIDI.Section.PLAYBACK_MAIN)
                             {
                                 // The accessor truncates pan to whole steps, so the value read
                                 // back for the send can differ from d.
@@ -249,7 +249,7 @@ namespace Camel.ViewModel
                                 IMixerControl c = (IMixerControl)param;
                                 bool b = (bool)c.Data;
 
-                                if (c.Section >= Section.PlaybackMixer)
+                                if (c.Section >= MIDI.Section.PLAYBACK_MAIN)
                                 {
                                     // During a solo, a mute click becomes a solo change: muting a
                                     // channel clears its solo and unmuting sets it.
@@ -410,7 +410,7 @@ namespace Camel.ViewModel
                             {
                                 IMixerControl c = (IMixerControl)param;
                                 bool b = (bool)c.Data;
-                                if (c.Section >= Section.PlaybackMixer)
+                                if (c.Section >= MIDI.Section.PLAYBACK_MAIN)
                                 {
                                     this.PlaybackSolo[c.Channel] = b;
                                     OnPropertyChanged("PlaybackSolo");
@@ -534,7 +534,7 @@ namespace Camel.ViewModel
                                 IMixerControl c = (IMixerControl)param;
                                 double d = (double)c.Data;
 
-                                if (c.Section >= Section.PlaybackMixer)
+                                if (c.Section >= MIDI.Section.PLAYBACK_MAIN)
                                 {
                                     this.PlaybackMixLevel[c.Channel] = d;
                                     // Notified before the sends. The level sent is the Q8_6 value
@@ -585,7 +585,7 @@ namespace Camel.ViewModel
         {
             bool f = true;
 
-            Section inpSec = MixerParameter.GetInputMixerSection();
+            MIDI.Section inpSec = MixerParameter.GetInputMixerSection();
 
             for (int i = 0; i < 18; i++)
             {
@@ -605,7 +605,7 @@ namespace Camel.ViewModel
                 }
             }
 
-            Section paySec = MixerParameter.GetPlaybackMixerSection();
+            MIDI.Section paySec = MixerParameter.GetPlaybackMixerSection();
 
             // Only the even playback channels 0 to 18 are read. Each value is sent for that
             // channel and its odd partner, 10 pairs in all.
@@ -644,7 +644,7 @@ namespace Camel.ViewModel
             if (SoloIsOperating()) return true;
 
             bool f = true;
-            Section inpSec = MixerParameter.GetInputMixerSection();
+            MIDI.Section inpSec = MixerParameter.GetInputMixerSection();
 
             for (int i = 0; i < 18; i++)
             {
@@ -658,7 +658,7 @@ namespace Camel.ViewModel
                 }
             }
 
-            Section paySec = MixerParameter.GetPlaybackMixerSection();
+            MIDI.Section paySec = MixerParameter.GetPlaybackMixerSection();
 
             // Even playback channels only. The cleared value goes to both channels of each pair.
             for (int i = 0; i < 20; i += 2)

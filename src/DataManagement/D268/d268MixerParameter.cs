@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Camel;
 using Camel.Serializer;
 using CyvaVik;
-using Camel.DataManagement.Memory;
 
 namespace Camel.DataManagement.D268
 {
@@ -154,7 +153,7 @@ namespace Camel.DataManagement.D268
             {
                 Param.SendEffect.Units[0].OnOff = 0;
             }
-            else if (action == LoadActiion.Nomal)
+            else if (action == LoadActiion.None)
             {
                 if (CanUpsampling() == true && MemoryFile.Instance.D268.Memory[numOfMemory].SendEffect.Units[0].OnOff != 0) { return FileStatus.ExfOnfError; }
             }
@@ -368,12 +367,12 @@ namespace Camel.DataManagement.D268
         /// </summary>
         public static Camel.MIDI.Section GetInputMixerSection()
         {
-            return (Camel.MIDI.Section)(byte)((byte)Camel.MIDI.Section.InputMixer + Instance.Mixer.MixerSection);
+            return (Camel.MIDI.Section)(byte)((byte)Camel.MIDI.Section.INPUT_MAIN + Instance.Mixer.MixerSection);
         }
 
         public static Camel.MIDI.Section GetPlaybackMixerSection()
         {
-            return (Camel.MIDI.Section)(byte)((byte)Camel.MIDI.Section.PlaybackMixer + Instance.Mixer.MixerSection);
+            return (Camel.MIDI.Section)(byte)((byte)Camel.MIDI.Section.PLAYBACK_MAIN + Instance.Mixer.MixerSection);
         }
 
         public static int GetPhone2AssignedNumber() { return Instance.Phone2Assign; }
@@ -611,31 +610,31 @@ namespace Camel.DataManagement.D268
                 CyvaVik.EditBufferUnit_t unit = editBuffer.editBufferUnit[i];
                 // Each mixer range covers ten consecutive section codes, base through base + 9.
                 // The setters recover the output index with "& 15".
-                if ((unit.section >= (int)Camel.MIDI.Section.PlaybackMixer) && (unit.section <= (int)Camel.MIDI.Section.PlaybackMixer + 9))
+                if ((unit.section >= (int)Camel.MIDI.Section.PLAYBACK_MAIN) && (unit.section <= (int)Camel.MIDI.Section.PLAYBACK_MAIN + 9))
                 {
                     ParseEditBufferPlaybackMixer(unit);
                 }
-                else if ((unit.section >= (int)Camel.MIDI.Section.InputMixer) && (unit.section <= (int)Camel.MIDI.Section.InputMixer + 9))
+                else if ((unit.section >= (int)Camel.MIDI.Section.INPUT_MAIN) && (unit.section <= (int)Camel.MIDI.Section.INPUT_MAIN + 9))
                 {
                     ParseEditBufferInputMixer(unit);
                 }
-                else if (unit.section == (int)Camel.MIDI.Section.Preamp)
+                else if (unit.section == (int)Camel.MIDI.Section.PREAMP)
                 {
                     ParseEditBufferInputPreAmp(unit);
                 }
-                else if (unit.section == (int)Camel.MIDI.Section.Master)
+                else if (unit.section == (int)Camel.MIDI.Section.MASTER)
                 {
                     ParseEditBufferMaster(unit);
                 }
-                else if (unit.section == (int)Camel.MIDI.Section.EfxSend)
+                else if (unit.section == (int)Camel.MIDI.Section.EFX_SEND)
                 {
                     ParseEditBufferEfxSend(unit);
                 }
-                else if (unit.section == (int)Camel.MIDI.Section.Setting)
+                else if (unit.section == (int)Camel.MIDI.Section.EXTR_SETTING)
                 {
                     ParseEditBufferExtraSetting(unit);
                 }
-                else if (unit.section == (int)Camel.MIDI.Section.ControlSection)
+                else if (unit.section == (int)Camel.MIDI.Section.CONTROL)
                 {
                     ParseEditBufferControlSection(unit);
                 }
@@ -766,9 +765,9 @@ namespace Camel.DataManagement.D268
                 // Phase and effect send are always written under the base PlaybackMixer section,
                 // whatever section the unit names. The other playback parameters follow
                 // unit.section.
-                case Camel.MIDI.PrmPlayback.PHASE: SetPlaybackPhase(Camel.MIDI.Section.PlaybackMixer, unit.channel, unit.paramValue); break;
+                case Camel.MIDI.PrmPlayback.PHASE: SetPlaybackPhase(Camel.MIDI.Section.PLAYBACK_MAIN, unit.channel, unit.paramValue); break;
 
-                case Camel.MIDI.PrmPlayback.FXSEND1: SetPlaybackEfxSend(Camel.MIDI.Section.PlaybackMixer, unit.channel, unit.paramValue); break;
+                case Camel.MIDI.PrmPlayback.FXSEND1: SetPlaybackEfxSend(Camel.MIDI.Section.PLAYBACK_MAIN, unit.channel, unit.paramValue); break;
 
                 case Camel.MIDI.PrmPlayback.PAN: SetPlaybackPan((Camel.MIDI.Section)unit.section, unit.channel, unit.paramValue); break;
 
