@@ -681,7 +681,7 @@ namespace Camel.ViewModel
         }
         public void ReceiveParamChange(EditBufferUnit_t editBufferUnit)
         {
-            MIDIManager.ValidatingParameterValue(editBufferUnit);
+            editBufferUnit.paramValue = MIDIManager.ValidatingParameterValue(editBufferUnit);
             Camel.MIDI.Section section = (Camel.MIDI.Section)editBufferUnit.section;
             switch (section)
             {
