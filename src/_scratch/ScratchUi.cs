@@ -46,7 +46,3 @@ namespace Camel.Section
         public static double ConvertPanStringToDouble(string t) => 0;
     }
 }
-namespace Camel.Resource
-{
-    public static class Manager { public static string LocalizeString(string k) => k; }
-}
