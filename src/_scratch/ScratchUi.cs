@@ -1,19 +1,5 @@
 // SCRATCH: throwaway stubs so the tree compiles while the program's own pieces are written. Delete when replaced.
 using System.Windows;
-namespace Camel.Alert
-{
-    public static class Alert
-    {
-        public static void ShowParamFileBroken() { }
-        public static void ShowFailedToConnectDevice() { }
-        public static void ShowConnectionErrorOccurred() { }
-        public static void ShowDeviceNotConnected() { }
-        public static void ShowFailedToReadParamFile() { }
-        public static void ShowFileBroken() { }
-        public static void ShowFailedToWriteFile() { }
-        public static void ShowFailedToWriteParamFile() { }
-    }
-}
 namespace Camel
 {
     public class AlertWindow : Window { public AlertWindow(AlertWindowType t, PropertyNotifyBase vm) { } }
