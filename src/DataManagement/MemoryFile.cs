@@ -96,7 +96,7 @@ namespace Camel.DataManagement
         public static FileStatus Load()
         {
             // XMLファイルへのフルパス
-            string filePath = ParameterFileManager.SavedDirectory() + "\\" + MemoryFile.parameterFile;
+            string filePath = Path.Combine(ParameterFileManager.SavedDirectory(), MemoryFile.parameterFile);
 
             // ファイルがない場合は、空ファイル
             if (!File.Exists(filePath))

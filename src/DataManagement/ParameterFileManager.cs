@@ -19,6 +19,12 @@ namespace Camel.DataManagement
         #endregion
 
         /// <summary>
+        /// The user's documents folder, which holds the application directory. Tests point it at a
+        /// temporary folder.
+        /// </summary>
+        internal static string PersonalDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+
+        /// <summary>
         /// パスを指定して、保存先をファイルを出力する。
         /// </summary>
         public static FileStatus SaveTo(string dstPath, IParameter param)
@@ -45,8 +51,7 @@ namespace Camel.DataManagement
         public static string SavedDirectory()
         {
             // プログラムの保存先を取得
-            string saveDirectoryPath = Environment.GetFolderPath(
-                Environment.SpecialFolder.Personal) + "\\" + ParameterFileManager.AppDirectory;
+            string saveDirectoryPath = Path.Combine(ParameterFileManager.PersonalDirectory, ParameterFileManager.AppDirectory);
             // 保存先フォルダが存在しない場合、自動的に保存先作成を試行し、保存先作成できなかったらそこで処理終了。
             if (!Directory.Exists(saveDirectoryPath))
             {
@@ -75,7 +80,7 @@ namespace Camel.DataManagement
 
             // The file name comes from the parameter object, so each IParameter type has its own
             // file.
-            return ParameterFileManager.SaveTo(path  + "\\"+ param.FileName, param);
+            return ParameterFileManager.SaveTo(Path.Combine(path, param.FileName), param);
         }
 
         /// <summary>
@@ -101,7 +106,7 @@ namespace Camel.DataManagement
             }
 
             // ファイルの存在チェック
-            string filePath = path + "\\" + param.FileName;
+            string filePath = Path.Combine(path, param.FileName);
             if (!File.Exists(filePath))
             {
                 // 存在しない場合は、空を返す。

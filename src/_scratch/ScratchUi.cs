@@ -7,15 +7,6 @@ namespace Camel
     public class AboutWindow : Window { }
     public class SettingWindow : Window { }
 }
-namespace Camel.Setting
-{
-    public class AppSetting
-    {
-        public static AppSetting Instance() => new AppSetting();
-        public bool IsApplicationUpdateNotificationEnabled { get; set; }
-        public bool IsFirmwareUpdateNotificationEnabled { get; set; }
-    }
-}
 namespace Camel.Section
 {
     public static class SliderUtility
