@@ -29,6 +29,28 @@ namespace CyvaVik
         Failed = 1,
     }
 
+    /// <summary>
+    /// Result of a MIDI port operation or send. Timeout means no reply came within the time a
+    /// synchronous send waits for one.
+    /// </summary>
+    public enum ZMIDIReturn_t
+    {
+        ZMIDIReturnComplete = 0,
+        ZMIDIReturnError,
+        ZMIDIReturnWrongEndpointType,
+        ZMIDIReturnTimeout,
+    }
+
+    /// <summary>
+    /// 送信キャンセルの結果
+    /// </summary>
+    public enum ZMIDICancelState_t
+    {
+        ZMIDICancelStateNoConnect,
+        ZMIDICancelStateFailed,
+        ZMIDICancelStateSuccess,
+    }
+
     // Win32-API定義
     public enum MMResult : uint
     {
@@ -222,6 +244,38 @@ namespace CyvaVik
     }
 
     /// <summary>
+    /// Native MIDIOUTCAPSA, filled by midiOutGetDevCapsA.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct MidiOutCapsA
+    {
+        public UInt16 wMid;
+        public UInt16 wPid;
+        public UInt32 vDriverVersion;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MidiPortConst.MaxPNameLen)]
+        public string szPname;
+        public MidiModuleType wTechnology;
+        public UInt16 wVoices;
+        public UInt16 wNotes;
+        public UInt16 wChannelMask;
+        public MidiPortCapability dwSupport;
+    }
+
+    /// <summary>
+    /// Native MIDIINCAPSA, filled by midiInGetDevCapsA.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct MidiInCapsA
+    {
+        public UInt16 wMid;
+        public UInt16 wPid;
+        public UInt32 vDriverVersion;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MidiPortConst.MaxPNameLen)]
+        public string szPname;
+        public UInt32 dwSupport;
+    }
+
+    /// <summary>
     /// MMSystem.hにシグネチャがないので、自分で再定義する
     /// </summary>
     public struct HMIDIIN
@@ -278,5 +332,34 @@ namespace CyvaVik
     public delegate void ConnectCompleteEventHandler(object sender, ConnectCompleteEventArgs e);
 
     public delegate void ConnectionChangedEventHandler(object sender, ConnectionChangedEventArgs e);
+    #endregion
+
+    #region EventArgs定義
+    public class ConnectBeginEventArgs : EventArgs
+    {
+    }
+
+    public class ConnectCompleteEventArgs : EventArgs
+    {
+        public ConnectCompleteEventArgs(ConnectEventStatus status)
+        {
+            Status = status;
+        }
+
+        public ConnectEventStatus Status { get; private set; }
+    }
+
+    public class ConnectionChangedEventArgs : EventArgs
+    {
+        public ConnectionChangedEventArgs(bool state)
+        {
+            State = state;
+        }
+
+        /// <summary>
+        /// True when a target device is connected.
+        /// </summary>
+        public bool State { get; private set; }
+    }
     #endregion
 }
