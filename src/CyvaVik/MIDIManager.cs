@@ -367,6 +367,8 @@ namespace CyvaVik
                     // milliseconds.
                     return ZMIDICancelState_t.ZMIDICancelStateFailed;
                 }
+                // The wait only checks that the exchange has ended; the semaphore goes back at once.
+                _semaphore.Release();
             }
 
             return ZMIDICancelState_t.ZMIDICancelStateSuccess;
