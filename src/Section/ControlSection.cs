@@ -84,8 +84,8 @@ namespace Camel.Section
         #region Dependency Propertys
 
         /// <summary>
-        /// Runs with the clicked button's Tag, a ClockSource, as the parameter. CanExecute is asked
-        /// with the section itself.
+        /// Runs with the clicked button's Tag, a ClockSource, converted to the ushort the command
+        /// unboxes. CanExecute is asked with the section itself.
         /// </summary>
         public static readonly DependencyProperty CommandProperty =
             DependencyProperty.Register("Command", typeof(ICommand), typeof(ControlSection), new PropertyMetadata(null));
@@ -140,7 +140,7 @@ namespace Camel.Section
 
             // ClockSource 프로퍼티가 바인딩 될 수 있으에 직접 여기서 처리하지 않고 이벤트 핸들러로 변경사항을 전송함.
             if (this.Command != null && this.Command.CanExecute(this) && item != null)
-                this.Command.Execute(item.Tag);
+                this.Command.Execute(Convert.ToUInt16(item.Tag));
         }
 
     }
