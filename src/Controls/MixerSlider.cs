@@ -824,7 +824,7 @@ namespace Camel.Controls
                 }
                 else
                 {
-                    this.valueTextBox.Text = ConvertValueToText(this, new ConvertValueToTextEventArgs(Value));
+                    UpdateText(Value);
                 }
             }
             else
