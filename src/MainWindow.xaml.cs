@@ -43,7 +43,12 @@ namespace Camel
         {
             InitializeComponent();
 
+            // The File menu and the busy spinner bind to the view model.
+            DataContext = ViewModel.MainViewModel.Instance;
             mainFrame.Navigated += new NavigatedEventHandler(mainFrame_Navigated);
+            // Navigated once only: each navigation adds a SizeChanged handler. It also raises
+            // Application.LoadCompleted, which starts the first device connection.
+            mainFrame.Navigate(new ControlPanel());
         }
         public void UpdateWindowTitle()
         {
