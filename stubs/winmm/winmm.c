@@ -75,6 +75,7 @@ static pthread_mutex_t mu = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t cv;
 static pthread_once_t once = PTHREAD_ONCE_INIT;
 static pthread_t worker;
+static int running;                      /* the worker runs while a port is open */
 static int busy;                         /* the worker is inside a callback */
 static int32_t next_handle = 1;
 static char out_name[32], in_name[32];
@@ -225,7 +226,7 @@ static void *run(void *arg)
 {
     (void)arg;
     pthread_mutex_lock(&mu);
-    for (;;) {
+    while (out.handle || in.handle) {
         struct timespec now;
         clock_gettime(CLOCK_MONOTONIC, &now);
         if (out.n) { /* the device takes an output buffer */
@@ -282,6 +283,8 @@ static void *run(void *arg)
         else
             pthread_cond_wait(&cv, &mu);
     }
+    running = 0; /* ends once both ports are closed, so no thread is left behind */
+    pthread_mutex_unlock(&mu);
     return NULL;
 }
 
@@ -292,8 +295,6 @@ static void init(void)
     pthread_condattr_setclock(&a, CLOCK_MONOTONIC);
     pthread_cond_init(&cv, &a);
     memset(table, 0xFF, sizeof table);
-    pthread_create(&worker, NULL, run, NULL);
-    pthread_detach(worker);
 }
 
 /* Waits (unless called from a callback) until the worker is out of every callback and cond is false. */
@@ -350,6 +351,10 @@ static uint32_t port_open(port_t *p, int32_t *ph, uint32_t id, uintptr_t cb, uin
         p->handle = *ph = next_handle++;
         p->cb = (flags & CALLBACK_TYPEMASK) ? (midi_proc)cb : NULL;
         p->inst = inst;
+        if (!running && pthread_create(&worker, NULL, run, NULL) == 0) {
+            pthread_detach(worker);
+            running = 1;
+        }
     }
     pthread_mutex_unlock(&mu);
     return r;
@@ -367,6 +372,7 @@ static uint32_t port_close(port_t *p, int32_t h)
         WAIT_WHILE(0);
         p->handle = 0;
         p->cb = NULL;
+        pthread_cond_broadcast(&cv);
         if (p == &in) {
             started = 0;
             tx_off = tx_len = 0;
@@ -446,9 +452,9 @@ static uint32_t in_state(int32_t h, int op)
     if (op == 2) { /* reset: stop, drop what the device had not yet sent, give every queued buffer back */
         tx_off = tx_len = 0;
         in.flush = in.n;
-        WAIT_WHILE(in.flush);
     }
     pthread_cond_broadcast(&cv);
+    WAIT_WHILE(in.flush);
     pthread_mutex_unlock(&mu);
     return NOERROR;
 }
