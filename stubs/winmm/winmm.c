@@ -2,12 +2,14 @@
  * A stand-in for winmm.dll and the device, for tests on Linux.
  *
  * Mono resolves [DllImport("winmm.dll")] to this libwinmm.so. It exports the midiIn and midiOut
- * functions the program imports (see /PROTOCOL.md of the project's work notes), with one output
- * and one input port whose names a test sets, and behind them a plain device: it keeps a
- * parameter table, answers the identity and edit-buffer dump requests, applies parameter changes
- * and edit buffers, handles factory reset and sends level-meter dumps while its input is started.
+ * functions the program imports (src/CyvaVik/MIDIOut, MIDIIn), with the structure layouts as C#
+ * marshals them (MIDIHDR packed, handles int32), one output and one input port whose names a test
+ * sets, and behind them a plain device: it keeps a parameter table, answers the identity and
+ * edit-buffer dump requests, applies parameter changes and edit buffers, handles factory reset
+ * and sends level-meter dumps while its input is started.
  * Everything the device says, and every MOM_DONE, goes out from one thread of its own, as the
- * real API does. One mutex and one condition variable guard all state.
+ * real API does; the thread runs while a port is open. One mutex and one condition variable guard
+ * all state.
  */
 #include <pthread.h>
 #include <stdint.h>
