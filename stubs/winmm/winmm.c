@@ -250,8 +250,9 @@ static void *run(void *arg)
             continue;
         }
         if (started && in.n && tx_off == tx_len && !before(&now, &next_meter)) {
-            uint8_t m[6 + 96] = {0xF0, 0x52, 0x00, 0x6C, 0x2A};
-            for (int i = 0; i < 48; i++) {
+            /* 46 meters, then an L/R pair for each of the 10 output buses */
+            uint8_t m[6 + 2 * 66] = {0xF0, 0x52, 0x00, 0x6C, 0x2A};
+            for (int i = 0; i < 66; i++) {
                 unsigned v = (meter_tick * 97 + i * 331) & 0x3FFF;
                 m[5 + 2 * i] = v >> 7;
                 m[6 + 2 * i] = v & 0x7F;
