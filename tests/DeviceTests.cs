@@ -108,6 +108,7 @@ namespace Tests
 
         [Theory]
         [InlineData("InputPreAmp", "GainCommand", Section.PREAMP, 3, PrmPreAmp.GAIN, 40.0, 40, false)]
+        [InlineData("InputPreAmp", "AutoGainCommand", Section.PREAMP, 2, PrmPreAmp.AUTO, null, 1, false)]
         [InlineData("InputPreAmp", "HiZCommand", Section.PREAMP, 1, PrmPreAmp.HI_Z, true, 1, false)]
         [InlineData("InputPreAmp", "LocutCommand", Section.PREAMP, 2, PrmPreAmp.LOCUT, true, 1, false)]
         [InlineData("InputPreAmp", "PhaseCommand", Section.PREAMP, 8, PrmPreAmp.PHASE, true, 1, true)]
@@ -152,6 +153,14 @@ namespace Tests
             Main.ControlViewModel.ClockSourceCommand.Execute((ushort)ClockSource.ADAT);
 
             Assert.Equal((int)ClockSource.ADAT, Param((int)Section.CONTROL, 0, (int)PrmControl.CHANGE_CLK_SOURCE, (int)ClockSource.ADAT));
+        }
+
+        [Fact]
+        public void Phone2SourceReachesTheDevice()
+        {
+            Main.Phone2AssignCommand.Execute(3);
+
+            Assert.Equal(3, Param((int)Section.CONTROL, 0, (int)PrmControl.PHONES2_SELECT, 3));
         }
 
         /// <summary>

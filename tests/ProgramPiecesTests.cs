@@ -139,6 +139,19 @@ namespace Tests
         }
 
         [Fact]
+        public void PanelButtonsOpenTheAreasAndSetTheWidth()
+        {
+            MainViewModel main = MainViewModel.Instance;
+            main.PanelStateCommand.Execute(new TestControl(Section.NONE, 1, 0, true));
+            Assert.Equal(PanelState.OpenComputer, main.Panel);
+            main.PanelStateCommand.Execute(new TestControl(Section.NONE, 0, 0, true));
+            Assert.Equal(1868, Camel.Converter.DataConverter.ConvertStateToWidth(main.Panel));
+            main.PanelStateCommand.Execute(new TestControl(Section.NONE, 0, 0, false));
+            main.PanelStateCommand.Execute(new TestControl(Section.NONE, 1, 0, false));
+            Assert.Equal(PanelState.Default, main.Panel);
+        }
+
+        [Fact]
         public void ParameterFileBringsTheMixerBackAndABrokenOneIsRefused()
         {
             string path = Path.Combine(temp, "mix.file");
