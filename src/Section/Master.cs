@@ -76,8 +76,8 @@ namespace Camel.Section
         }
 
         /// <summary>
-        /// Only text-to-value is overridden for the return slider. Its display and thumb mapping
-        /// stay the slider's own.
+        /// Only text-to-value is overridden for the return slider. Its display is the slider's own;
+        /// its thumb follows the master level's curve.
         /// </summary>
         private double EfxReternSlider_ConvertTextToValue(object sender, ConvertTextToValueEventArgs e)
         {
