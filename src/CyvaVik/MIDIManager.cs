@@ -312,11 +312,11 @@ namespace CyvaVik
             // レシーブの停止
             _handleOut.ForcedReceiveStop();
 
-            // 受信バッファをクリア
-            Array.Resize<byte>(ref _rcvBuffer, 0);
-
             // ハンドラのクローズ
             ClosePorts();
+
+            // 受信バッファをクリア (after the input port is closed, so no received data is parsed meanwhile)
+            Array.Resize<byte>(ref _rcvBuffer, 0);
 
             // Always reports Complete, whatever the cancel step returned.
             return ZMIDIReturn_t.ZMIDIReturnComplete;

@@ -243,6 +243,11 @@ namespace CyvaVik.MIDIIn
                 }
 
                 MidiHdr header = (MidiHdr)Marshal.PtrToStructure(pHeader, typeof(MidiHdr));
+                // A stale entry from before a reopen may name a new buffer the driver still holds.
+                if ((header.dwFlags & MidiHdrFlag.INQUEUE) != 0)
+                {
+                    return;
+                }
 
                 if (header.dwBytesRecorded > 0 && MIDIRcvDelegate != null)
                 {

@@ -323,7 +323,9 @@ namespace CyvaVik.MIDIOut
             lock (_lock)
             {
                 // A buffer ClosePort has already taken back is not known any more.
-                if (!_pendingSends.TryGetValue(header, out pending))
+                // A stale entry from before a reopen may name a new send the driver still holds.
+                if (!_pendingSends.TryGetValue(header, out pending)
+                    || (((MidiHdr)Marshal.PtrToStructure(header, typeof(MidiHdr))).dwFlags & MidiHdrFlag.INQUEUE) != 0)
                 {
                     return;
                 }
