@@ -73,9 +73,7 @@ namespace Camel.Setting
 
         private static string FilePath()
         {
-            string folder = Path.Combine(ParameterFileManager.PersonalDirectory, Constants.SettingFileFolderName);
-            Directory.CreateDirectory(folder);
-            return Path.Combine(folder, Constants.ConfigrationFileName);
+            return Path.Combine(ParameterFileManager.SavedDirectory(), Constants.ConfigrationFileName);
         }
     }
 }

@@ -49,10 +49,7 @@ namespace Camel.View
 
         private void CopyMixToButton_Click(object sender, RoutedEventArgs e)
         {
-            CopyMixToWindow window = new CopyMixToWindow();
-            window.Owner = Application.Current.MainWindow;
-            window.DataContext = MainViewModel.Instance;
-            window.ShowDialog();
+            new CopyMixToWindow().ShowDialog();
         }
 
         /// <summary>
