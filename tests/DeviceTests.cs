@@ -156,6 +156,16 @@ namespace Tests
         }
 
         [Fact]
+        public void FactoryResetRestoresTheDeviceDefaults()
+        {
+            StandInDevice.standin_reset();
+
+            MIDIManager.SharedMIDIManager.SendSysexFactoryResetRequest(null, null, null);
+
+            Assert.Equal(1, Param((int)Section.PREAMP, 0, (int)PrmPreAmp.GAIN_MARGIN, 1));
+        }
+
+        [Fact]
         public void Phone2SourceReachesTheDevice()
         {
             Main.Phone2AssignCommand.Execute(3);

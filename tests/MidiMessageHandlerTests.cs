@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using Camel.DataManagement.D268;
 using Camel.MIDI;
 using Camel.ViewModel;
 using CyvaVik;
@@ -18,6 +19,12 @@ namespace Tests
     {
         private readonly MIDIMessageHandler_Windows handler = MIDIMessageHandlerFactory.CreateHandler(108);
 
+        public MidiMessageHandlerTests()
+        {
+            // Other tests leave another output bus chosen; these read the main out.
+            MixerParameter.SetMixerSection(0);
+        }
+
         private static readonly byte[] IdentityReply =
             { 0xF0, 0x7E, 0x00, 0x06, 0x02, 0x52, 0x6C, 0x00, 0x00, 0x00, (byte)'1', (byte)'.', (byte)'0', (byte)'0', 0xF7 };
 
@@ -27,9 +34,9 @@ namespace Tests
 
         private static byte[] GlobalSettingDump()
         {
-            // 48 level-meter values, value i = i * 100 (14 bits from i = 2 on).
+            // 46 level-meter values and an L/R pair for each of the 10 output buses, value i = i * 100.
             return new byte[] { 0xF0, 0x52, 0x00, 0x6C, 0x2A }
-                .Concat(Enumerable.Range(0, 48).SelectMany(i => new[] { (byte)(i * 100 >> 7), (byte)(i * 100 & 0x7F) }))
+                .Concat(Enumerable.Range(0, 66).SelectMany(i => new[] { (byte)(i * 100 >> 7), (byte)(i * 100 & 0x7F) }))
                 .Concat(new byte[] { 0xF7 }).ToArray();
         }
 
@@ -133,10 +140,13 @@ namespace Tests
 
             Assert.Equal(FunctionCode_t.FUNC_CODE_GLOBAL_SETTING_DUMP, handler.AnalyzeSysExFunctionCode(data, 0, (ushort)data.Length, ref status));
             ushort count = handler.GetNumberOfReceivedGlobalSetting((ushort)data.Length);
-            Assert.Equal(48, count);
+            Assert.Equal(66, count);
 
+            MixerParameter.SetMixerSection(3);
             MainViewModel.Instance.ReceiveGlobalSetting(handler.AllocateGlobalSetting(data.Skip(5).ToArray(), count));
             Assert.Equal(4500, MainViewModel.Instance.LevelMeterValue[45]);
+            Assert.Equal(5200, MainViewModel.Instance.LevelMeterValue[46]);   // the chosen bus's pair
+            Assert.Equal(5300, MainViewModel.Instance.LevelMeterValue[47]);
         }
 
         [Fact]

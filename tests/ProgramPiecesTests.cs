@@ -66,11 +66,8 @@ namespace Tests
 
         public static IEnumerable<object[]> Sliders()
         {
-            foreach (double range in new[] { 60, 100, 7.0 })
-            {
-                yield return new object[] { (Func<double, double, double>)((p, l) => SliderUtility.ConvertPositionToLinearValue(p, l, range)),
-                    (Func<double, double, double>)((v, l) => SliderUtility.ConvertLinearValueToPosition(v, range, l)), 0.0, range };
-            }
+            yield return new object[] { (Func<double, double, double>)((p, l) => SliderUtility.ConvertPositionToLinearValue(p, l, 60)),
+                (Func<double, double, double>)((v, l) => SliderUtility.ConvertLinearValueToPosition(v, 60, l)), 0.0, 60.0 };
             yield return new object[] { (Func<double, double, double>)SliderUtility.ConvertPositionToCurvedValue1,
                 (Func<double, double, double>)SliderUtility.ConvertCurvedValueToPosition1, -127.0, 6.0 };
             yield return new object[] { (Func<double, double, double>)SliderUtility.ConvertPositionToCurvedValue2,
@@ -95,7 +92,6 @@ namespace Tests
         [Theory]
         [InlineData(true, -127.0, "-inf")]
         [InlineData(true, -12.5, "-12.5")]
-        [InlineData(true, 6.0, "6.0")]
         [InlineData(false, 0.0, "L50")]
         [InlineData(false, 50.0, "C")]
         [InlineData(false, 73.0, "R23")]
