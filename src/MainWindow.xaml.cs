@@ -46,8 +46,8 @@ namespace Camel
             // The File menu and the busy spinner bind to the view model.
             DataContext = ViewModel.MainViewModel.Instance;
             mainFrame.Navigated += new NavigatedEventHandler(mainFrame_Navigated);
-            // Navigated once only: each navigation adds a SizeChanged handler. It also raises
-            // Application.LoadCompleted, which starts the first device connection.
+            // Navigated once only. It also raises Application.LoadCompleted, which starts the first
+            // device connection.
             mainFrame.Navigate(new ControlPanel());
         }
         public void UpdateWindowTitle()
@@ -108,7 +108,11 @@ namespace Camel
         {
             IControlPanel controlPanel = e.Content as IControlPanel;
             if (controlPanel != null)
+            {
+                // A page navigated to again keeps a single handler.
+                this.SizeChanged -= new SizeChangedEventHandler(controlPanel.WindowSizeChanged);
                 this.SizeChanged += new SizeChangedEventHandler(controlPanel.WindowSizeChanged);
+            }
 
             Page page = e.Content as Page;
             if (page != null)

@@ -94,40 +94,44 @@ namespace Camel {
         private void ReadCallback(IAsyncResult asyncRes) {
             RequestComposite composite = (RequestComposite)asyncRes.AsyncState;
 
+            try {
+                int length = composite.response.GetResponseStream().EndRead(asyncRes);
 
-            int length = composite.response.GetResponseStream().EndRead(asyncRes);
+                // Zero means the stream is finished. Any other length is appended and the next chunk
+                // is requested.
+                if (length > 0) {
+                    composite.bufStream.Write(composite.buffer, 0, length);
+                    composite.response.GetResponseStream().BeginRead(composite.buffer, 0, composite.buffer.Length, new AsyncCallback(ReadCallback), composite);
+                } else {
+                    byte[] recvData = composite.bufStream.ToArray();
 
-            // Zero means the stream is finished. Any other length is appended and the next chunk
-            // is requested.
-            if (length > 0) {
-                composite.bufStream.Write(composite.buffer, 0, length);
-                composite.response.GetResponseStream().BeginRead(composite.buffer, 0, composite.buffer.Length, new AsyncCallback(ReadCallback), composite);
-            } else {
-                byte[] recvData = composite.bufStream.ToArray();
-
-                // The comparison runs on the I/O thread. Only the delegate call is moved to the UI
-                // thread.
-                bool newVersionExist = CompareVersion(composite.version, recvData);
+                    // The comparison runs on the I/O thread. Only the delegate call is moved to the UI
+                    // thread.
+                    bool newVersionExist = CompareVersion(composite.version, recvData);
                 
-                var checkerData     = new UpdateCheckerData();
-                checkerData.version = composite.version;
-                checkerData.recvVersion = Encoding.UTF8.GetString(recvData);
-                checkerData.url     = composite.url;
-                checkerData.recvData = recvData;
+                    var checkerData     = new UpdateCheckerData();
+                    checkerData.version = composite.version;
+                    checkerData.recvVersion = Encoding.UTF8.GetString(recvData);
+                    checkerData.url     = composite.url;
+                    checkerData.recvData = recvData;
 
-                // Without a dispatcher the result is dropped.
-                if (MainThreadDispatcher != null) {
-                    MainThreadDispatcher.BeginInvoke(new UpdateCheckResult(
-                        () => {
-                            UpdateCheckedDelegate(checkerData, newVersionExist);
-                        })
-                        , null);
+                    // Without a dispatcher the result is dropped.
+                    if (MainThreadDispatcher != null) {
+                        MainThreadDispatcher.BeginInvoke(new UpdateCheckResult(
+                            () => {
+                                UpdateCheckedDelegate(checkerData, newVersionExist);
+                            })
+                            , null);
+                    }
+
+                    composite.response.GetResponseStream().Close();
+                    composite.bufStream.Close();
+
                 }
-
-                composite.response.GetResponseStream().Close();
-                composite.bufStream.Close();
-
-			}
+            } catch {
+                // A dropped connection or an unreadable reply reports nothing, as in ResponseCallback.
+                composite.response.Close();
+            }
 
         }
 
@@ -146,29 +150,32 @@ namespace Camel {
         
         /// <summary>
         /// True only when the received version is strictly greater than the given one. An empty
-        /// reply gives false. Each dot-separated part is shifted into its own 16-bit slot, last
-        /// part lowest. For example "1.2.3" becomes (1&lt;&lt;32)|(2&lt;&lt;16)|3 = 4295098371.
+        /// reply gives false. Each dot-separated part is shifted into its own 16-bit slot, first
+        /// part highest, the shorter version padded with zero parts. For example "1.2.3" against
+        /// a 3-part version becomes (1&lt;&lt;32)|(2&lt;&lt;16)|3 = 4295098371.
         /// </summary>
         private bool CompareVersion(string version, byte[] recvData) {
             if (recvData.Length == 0) {
                 return false;
             }
 
-            var sv = Encoding.UTF8.GetString(recvData);
+            // A byte order mark or a line end around the version is not part of it.
+            var sv = Encoding.UTF8.GetString(recvData).Trim().Trim('\uFEFF');
             string[] sFrom = sv.Split('.');
             string[] sTo = version.Split('.');
+            int parts = Math.Max(sFrom.Length, sTo.Length);
             ulong from, to;
             from = 0;
             to = 0;
 
             for (int i = 0; i < sFrom.Length; i++) {
                 ulong h = ulong.Parse(sFrom[i]);
-                from |= (h << (16 * (sFrom.Length - i - 1)));
+                from |= (h << (16 * (parts - i - 1)));
             }
 
             for (int i = 0; i < sTo.Length; i++) {
                 ulong h = ulong.Parse(sTo[i]);
-                to |= (h << (16 * (sTo.Length - i - 1)));
+                to |= (h << (16 * (parts - i - 1)));
             }
 
             if (from > to) {

@@ -60,7 +60,7 @@ namespace Tests
                 .GetValue(MIDIManager.SharedMIDIManager))[0];
         }
 
-        static T Private<T>(string field)
+        internal static T Private<T>(string field)
         {
             return (T)typeof(MIDIManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MIDIManager.SharedMIDIManager);
         }
@@ -217,6 +217,18 @@ namespace Tests
         }
 
         [Fact]
+        public void UnmutingAPlaybackPairDuringAnInputSoloReachesBothChannels()
+        {
+            Main.MixerSection = MixerSection.LineOut34;
+            MixerParameter.SetMixerInputSolo(2, 1);
+
+            Main.MixerViewModel.MuteCommand.Execute(new TestControl(Section.PLAYBACK_LINE34, 6, (int)PrmPlayback.MUTE, false));
+
+            Assert.Equal(0, Param((int)Section.PLAYBACK_LINE34, 6, (int)PrmPlayback.MUTE, 0));
+            Assert.Equal(0, Param((int)Section.PLAYBACK_LINE34, 7, (int)PrmPlayback.MUTE, 0));
+        }
+
+        [Fact]
         public void MemoryParametersReachTheDeviceAsOneEditBuffer()
         {
             MixerParameter.SetInputGain(0, 11);
@@ -246,6 +258,34 @@ namespace Tests
             Assert.Equal(1, StandInDevice.standin_get_param((int)Section.INPUT_SPDIF, 17, (int)PrmInput.SOLO));
             Assert.Equal(123, StandInDevice.standin_get_param((int)Section.PLAYBACK_SPDIF, 0, (int)PrmPlayback.LEVEL));
             Assert.Equal(-1, StandInDevice.standin_get_param((int)Section.INPUT_MAIN, 0, (int)PrmInput.PAN));
+        }
+    }
+
+    /// <summary>
+    /// Disconnecting, as on closing or a device change, while the ID exchange still waits for its
+    /// reply.
+    /// </summary>
+    public class DisconnectTests
+    {
+        [Fact]
+        public void DisconnectDuringAnIdExchangeDoesNotWaitForTheUiThread()
+        {
+            using (new StandInDevice())
+            {
+                MIDIManager m = MIDIManager.SharedMIDIManager;
+                // The connect exchange ends once the device has taken the dump request.
+                StandInDevice.Until(() => StandInDevice.Private<object>("_currentState").ToString() == "CommStateIdle");
+                m.SendSysexIDRequest(null, null, null);
+                Assert.True(StandInDevice.Until(() => StandInDevice.standin_message_count(0x01) > 1));
+
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                m.Disconnect();
+
+                Assert.True(watch.ElapsedMilliseconds < 5000, watch.ElapsedMilliseconds + " ms");
+                Assert.False(m.IsConnecting());
+                // The result posted to the UI thread would give the send lock back.
+                StandInDevice.Private<Semaphore>("_semaphore").Release();
+            }
         }
     }
 }

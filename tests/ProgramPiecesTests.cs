@@ -134,6 +134,21 @@ namespace Tests
             memory.StopBlinkAndResetSelect();
         }
 
+        /// <summary>
+        /// The update check's comparison, as the reply reaches it: a reply file may carry a byte
+        /// order mark and a line end, and the two versions may have different part counts.
+        /// </summary>
+        [Theory]
+        [InlineData("\uFEFF1.0.0.1\r\n", "1.0.0.0", true)]
+        [InlineData("1.3", "1.2.5", true)]
+        [InlineData("1.2.5", "1.3", false)]
+        public void UpdateCheckFindsTheNewerVersion(string received, string current, bool newer)
+        {
+            MethodInfo compare = typeof(UpdateChecker).GetMethod("CompareVersion", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Assert.Equal(newer, compare.Invoke(UpdateChecker.SharedUpdateChecker, new object[] { current, System.Text.Encoding.UTF8.GetBytes(received) }));
+        }
+
         [Fact]
         public void PanelButtonsOpenTheAreasAndSetTheWidth()
         {

@@ -84,7 +84,7 @@ namespace Camel.Controls
 
         /// <summary>
         /// Drawn here only when no template is applied. Only an ImageBrush background is drawn,
-        /// stretched to Width and Height.
+        /// stretched to the rendered size.
         /// </summary>
         protected override void OnRender(DrawingContext drawingContext)
         {
@@ -96,7 +96,7 @@ namespace Camel.Controls
             var brush = Background as ImageBrush;
             if (brush != null)
             {
-                drawingContext.DrawImage(brush.ImageSource, new Rect(0, 0, Width, Height));
+                drawingContext.DrawImage(brush.ImageSource, new Rect(0, 0, ActualWidth, ActualHeight));
             }
         }
     }

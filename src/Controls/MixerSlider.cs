@@ -143,6 +143,7 @@ namespace Camel.Controls
                 if (Keyboard.Modifiers == ModifierKeys.Control)
                 {
                     slider.ResetValue();
+                    slider.workPosition = slider.currentPosition;
                 }
                 else
                 {
@@ -288,6 +289,7 @@ namespace Camel.Controls
                 if (Keyboard.Modifiers == ModifierKeys.Control)
                 {
                     slider.ResetValue();
+                    slider.workPosition = slider.currentPosition;
                 }
                 else
                 {
@@ -335,7 +337,7 @@ namespace Camel.Controls
                     drawingContext.DrawRectangle(
                         trackBrush,
                         null,
-                        new Rect(0, 0, slider.Width, slider.Height));
+                        new Rect(0, 0, slider.ActualWidth, slider.ActualHeight));
                 }
 
                 var thumbBrush = slider.Thumb as ImageBrush;
@@ -696,6 +698,10 @@ namespace Camel.Controls
             {
                 currentPosition = ProcessThumbPosition(this, new ProcessThumbPositionEventArgs(e.NewValue, TrackLength));
             }
+            else
+            {
+                currentPosition = e.NewValue;
+            }
             InvalidateVisual();
         }
         private void ExecuteCommand()
@@ -829,10 +835,18 @@ namespace Camel.Controls
             }
             else
             {
-                // Parsed with the current culture; text that is not a number throws
-                // FormatException here. The command runs even if Value is unchanged.
-                this.Value = System.Convert.ToDouble(textBox.Text);
-                this.ExecuteCommand();
+                // Parsed with the current culture; text that is not a number only restores the
+                // text. The command runs even if Value is unchanged.
+                double newValue;
+                if (double.TryParse(textBox.Text, out newValue))
+                {
+                    this.Value = newValue;
+                    this.ExecuteCommand();
+                }
+                else
+                {
+                    UpdateText(Value);
+                }
             }
         }
 

@@ -153,11 +153,11 @@ namespace Camel.Controls
             SwitchState s;
 
             // 座標よりスイッチの位置を計算
-            if (postiion.X > this.Width * 2 / 3)
+            if (postiion.X > this.ActualWidth * 2 / 3)
             {
                 s = SwitchState.Right;
             }
-            else if (postiion.X > this.Width * 1 / 3)
+            else if (postiion.X > this.ActualWidth * 1 / 3)
             {
                 s = SwitchState.Center;
             }
@@ -170,7 +170,7 @@ namespace Camel.Controls
             if (this.State != s)
             {
                 this.State = s;
-                if (this.Command.CanExecute(this))
+                if (this.Command != null && this.Command.CanExecute(this))
                 {
                     this.Command.Execute(this);
                 }
@@ -258,7 +258,7 @@ namespace Camel.Controls
             drawingContext.PushOpacity(Opacity);
 
             BitmapImage img = new BitmapImage(GetImageUri());
-            drawingContext.DrawImage(img, new Rect(0, 0, this.Width, this.Height));
+            drawingContext.DrawImage(img, new Rect(0, 0, this.ActualWidth, this.ActualHeight));
         }
         #endregion
     }

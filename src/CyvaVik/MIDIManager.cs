@@ -361,14 +361,14 @@ namespace CyvaVik
                 _handleOut.CancelReceiveWait();
 
                 // 現在のサイン = Idle(= 0となるまで待つ)
-                if (!_semaphore.WaitOne(timeout))
+                // The state, not the semaphore: the semaphore goes back on the UI thread, which
+                // may be the one waiting here.
+                if (!SpinWait.SpinUntil(() => _currentState == CommunicationState.CommStateIdle, timeout))
                 {
                     // Failed means the running exchange did not finish within timeout
                     // milliseconds.
                     return ZMIDICancelState_t.ZMIDICancelStateFailed;
                 }
-                // The wait only checks that the exchange has ended; the semaphore goes back at once.
-                _semaphore.Release();
             }
 
             return ZMIDICancelState_t.ZMIDICancelStateSuccess;

@@ -96,7 +96,8 @@ namespace Camel.DataManagement
         public static FileStatus Load()
         {
             // XMLファイルへのフルパス
-            string filePath = Path.Combine(ParameterFileManager.SavedDirectory(), MemoryFile.parameterFile);
+            string directory = ParameterFileManager.SavedDirectory();
+            string filePath = directory == null ? null : Path.Combine(directory, MemoryFile.parameterFile);
 
             // ファイルがない場合は、空ファイル
             if (!File.Exists(filePath))

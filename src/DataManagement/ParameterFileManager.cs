@@ -56,7 +56,14 @@ namespace Camel.DataManagement
             if (!Directory.Exists(saveDirectoryPath))
             {
                 // Creates the folder along with any missing parent folders.
-                if (Directory.CreateDirectory(saveDirectoryPath) == null)
+                try
+                {
+                    if (Directory.CreateDirectory(saveDirectoryPath) == null)
+                    {
+                        return null;
+                    }
+                }
+                catch (Exception)
                 {
                     return null;
                 }

@@ -73,7 +73,9 @@ namespace Camel.Setting
 
         private static string FilePath()
         {
-            return Path.Combine(ParameterFileManager.SavedDirectory(), Constants.ConfigrationFileName);
+            // Null when the folder can't be made: reading then gives the defaults and writing nothing.
+            string directory = ParameterFileManager.SavedDirectory();
+            return directory == null ? null : Path.Combine(directory, Constants.ConfigrationFileName);
         }
     }
 }

@@ -292,18 +292,21 @@ namespace Camel.ViewModel
                 if (status == FileStatus.LoadError)
                 {
                     MainViewModel.Instance.SetUserInteractionEnabled(true);
+                    this.IsWaitingMemoryLoad = false;
                     Alert.Alert.ShowFailedToReadParamFile();
                     ret = 1;
                 }
                 else if (status == FileStatus.InvalidFile)
                 {
                     MainViewModel.Instance.SetUserInteractionEnabled(true);
+                    this.IsWaitingMemoryLoad = false;
                     Alert.Alert.ShowParamFileBroken();
                     ret = 1;
                 }
                 else if (status == FileStatus.ExfOnfError)
 				{
 					MainViewModel.Instance.SetUserInteractionEnabled(true);
+					this.IsWaitingMemoryLoad = false;
 					// Store a selected memory to use later.
 					this.tempMemory = ch;
 					// Show alert window with an option.

@@ -290,7 +290,7 @@ namespace Camel.ViewModel
                                                 c.Channel,
                                                 c.Parameter,
                                                 (ushort)0,
-                                                c.Channel == 8);
+                                                true);
                                         }
 
                                         // Solo becomes the opposite of the requested mute. Its
