@@ -1,6 +1,3 @@
-using Camel.MIDI;
-using Camel.DataManagement;
-
 namespace Camel
 {
     /// <summary>
