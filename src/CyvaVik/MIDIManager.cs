@@ -139,7 +139,7 @@ namespace CyvaVik
         private readonly string[] TARGET_DEVICE_NAMES_IN_1 = { "MIDIIN2" };
         private readonly string[] TARGET_DEVICE_NAMES_IN_2 = { "ZOOM UAC-8 MIDI" };
         private readonly string[] TARGET_DEVICE_MENU_NAMES = { "ZOOM UAC-8" };
-        readonly ushort[] kTargetDeviceIDS = { 108 };
+        readonly ushort[] kTargetDeviceIDS = { SysExConst.ZM_DEVICE_ID_D268 };
 
         /// <summary>
         /// デバイスポートに関する情報を格納するリスト
@@ -169,7 +169,7 @@ namespace CyvaVik
             _rcvBuffer = new byte[0];
 
             //デバイスのIDを初期化している
-            SetMIDIMessageHandler(108);
+            SetMIDIMessageHandler(SysExConst.ZM_DEVICE_ID_D268);
 
             _mainThreadDispatcher = null;
 
@@ -233,9 +233,7 @@ namespace CyvaVik
                 return ret;
             }
 
-            ret = OpenInputPort(inputPortNum);
-
-            return ret;
+            return OpenInputPort(inputPortNum);
         }
 
         /// <summary>
@@ -245,9 +243,7 @@ namespace CyvaVik
         /// <returns></returns>
         public ZMIDIReturn_t OpenInputPort(int portNum)
         {
-            ZMIDIReturn_t ret = _handleIn.OpenMIDIInPort(portNum);
-
-            return ret;
+            return _handleIn.OpenMIDIInPort(portNum);
         }
 
         /// <summary>
@@ -257,9 +253,7 @@ namespace CyvaVik
         /// <returns></returns>
         public ZMIDIReturn_t OpenOutputPort(int portNum)
         {
-            ZMIDIReturn_t ret = _handleOut.OpenMIDIOutPort(portNum);
-
-            return ret;
+            return _handleOut.OpenMIDIOutPort(portNum);
         }
 
         /// <summary>
@@ -378,7 +372,7 @@ namespace CyvaVik
 
         #region 受信関連
 
-        /* 送信（MIDI通信）の受信はこちら＊受信した情報は/CyvaVik/MIDIMessageHandlerFactoryクラスの関数でOK、NGなどの値を判定("AnalyzeSysExType")***/
+        /* 送信（MIDI通信）の受信はこちら＊受信した情報は/CyvaVik/MIDIMessageHandler_Windowsクラスの関数でOK、NGなどの値を判定("AnalyzeSysExType")***/
         /// <summary>
         /// Midiデータを受信したときに発生するデリゲートハンドラ
         /// </summary>
@@ -704,7 +698,7 @@ namespace CyvaVik
 
                 // The other senders take the same _semaphore without touching _currentState. They
                 // therefore serialize with exclusive exchanges but never mark one as running.
-                _semaphore.WaitOne(-1);
+                _semaphore.WaitOne(Timeout.Infinite);
                 _currentState = state;
 
                 if (mainProcess != null)
@@ -791,7 +785,7 @@ namespace CyvaVik
             {
                 ZMIDIReturn_t rval = ZMIDIReturn_t.ZMIDIReturnComplete;
 
-                _semaphore.WaitOne(-1);
+                _semaphore.WaitOne(Timeout.Infinite);
 
                 MIDIPacket_t packet = _messageHandler.AllocateEditBufferDumpRequestMessage();
 
@@ -928,7 +922,7 @@ namespace CyvaVik
             {
                 ZMIDIReturn_t rval = ZMIDIReturn_t.ZMIDIReturnComplete;
 
-                _semaphore.WaitOne(-1);
+                _semaphore.WaitOne(Timeout.Infinite);
 
                 MIDIPacket_t packet = _messageHandler.AllocateParameterChangeMessage(section, channel, param, value);
 
@@ -976,10 +970,10 @@ namespace CyvaVik
             {
                 ZMIDIReturn_t rval = ZMIDIReturn_t.ZMIDIReturnComplete;
 
-                _semaphore.WaitOne(-1);
+                _semaphore.WaitOne(Timeout.Infinite);
 
-                // A factory reset goes out as a parameter change: CONTROL section, channel 0, INIT
-                // parameter, value 0. _currentState stays Idle during this call.
+                // A factory reset goes out as a parameter change: CONTROL section, channel 0,
+                // FACTORY_RESET parameter, value 0. _currentState stays Idle during this call.
                 MIDIPacket_t packet = _messageHandler.AllocateParameterChangeMessage((byte)Section.CONTROL, 0, (byte)PrmControl.FACTORY_RESET, 0);
 
                 _asyncCompletinBlock = completion;
@@ -1023,7 +1017,7 @@ namespace CyvaVik
             {
                 ZMIDIReturn_t rval = ZMIDIReturn_t.ZMIDIReturnComplete;
 
-                _semaphore.WaitOne(-1);
+                _semaphore.WaitOne(Timeout.Infinite);
 
                 MIDIPacket_t packet = _messageHandler.AllocateEditBufferMessage(editBuffer);
 
@@ -1070,7 +1064,7 @@ namespace CyvaVik
             // here or by the completion callback.
             System.Threading.ThreadPool.QueueUserWorkItem((objects) =>
             {
-                _semaphore.WaitOne(-1);
+                _semaphore.WaitOne(Timeout.Infinite);
 
                 MIDIPacket_t packet = _messageHandler.AllocateEditBufferDumpMessage(sections, channels, paramNums, values);
 
@@ -1175,14 +1169,14 @@ namespace CyvaVik
             // numberOfConnectedDevices starts at 0, so the first call returns true only when a
             // nonzero count is reported. The stored count is updated even when the caller ignores
             // the result.
-            int _num = LvZeroDongle.CheckDeviceExisted(new bool[1]);
-            bool isAccident;
+            int deviceCount = LvZeroDongle.CheckDeviceExisted(new bool[1]);
+            bool isChanged;
 
-            isAccident = numberOfConnectedDevices != _num ? true : false;
+            isChanged = numberOfConnectedDevices != deviceCount;
 
-            numberOfConnectedDevices = _num;
+            numberOfConnectedDevices = deviceCount;
 
-            return isAccident;
+            return isChanged;
         }
 
         public void DeviceChangeDetected()
@@ -1531,7 +1525,7 @@ namespace CyvaVik
         {
             // Builds its own handler for the same ID as kTargetDeviceIDS instead of using
             // _messageHandler, and sends the whole set as one edit buffer.
-            CyvaVik.MIDIMessageHandler.MIDIMessageHandler_Windows handler = CyvaVik.MIDIMessageHandler.MIDIMessageHandlerFactory.CreateHandler(108);
+            CyvaVik.MIDIMessageHandler.MIDIMessageHandler_Windows handler = CyvaVik.MIDIMessageHandler.MIDIMessageHandlerFactory.CreateHandler(SysExConst.ZM_DEVICE_ID_D268);
             EditBuffer_t editsBuffer = handler.CreateEditBuffer();
 
             for (int i = 0; i < MixerParameter.Instance.InputPreAmp.Units.Length; i++)
@@ -1582,7 +1576,7 @@ namespace CyvaVik
             for (byte i = 0; i < MixerParameter.Instance.Mixer.Input.Output.Length; i++)
             {
                 // Outputs map to consecutive section numbers. Example: the third output, i = 2,
-                // uses MIXER_INPUT + 2.
+                // uses INPUT_MAIN + 2.
                 Section section = (Section)((byte)Section.INPUT_MAIN + i);
 
                 for (byte j = 0; j < MixerParameter.Instance.Mixer.Input.Output[i].MixerUnits.Length; j++)
@@ -1611,19 +1605,19 @@ namespace CyvaVik
                     }
 
                     //ミュート
-                    ushort point = MixerParameter.GetMixerInputMute(section, j);
-                    // ON_OFF goes out as 0 whenever both the mute value and the solo value are 1.
+                    ushort muteValue = MixerParameter.GetMixerInputMute(section, j);
+                    // MUTE goes out as 0 whenever both the mute value and the solo value are 1.
                     // In every other case the stored mute value is sent unchanged. Example: mute 1
                     // with solo 0 sends 1.
                     if (MixerParameter.GetMixerInputMute(section, j) == 1 && MixerParameter.GetMixerInputSolo(section, j) == 1)
                     {
                         //ソロ信号のみだったら消音にする。
-                        point = 0;
+                        muteValue = 0;
                     }
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, j,
-                        (byte)PrmInput.MUTE, point));
+                        (byte)PrmInput.MUTE, muteValue));
 
                     //ソロ
                     handler.AppendEditBufferUnit
@@ -1668,19 +1662,19 @@ namespace CyvaVik
                     }
 
                     //ミュート
-                    ushort point = MixerParameter.GetMixerPlaybackMute(section, j);
-                    // Same override as for the input mixer: when both values are 1, ON_OFF is sent
+                    ushort muteValue = MixerParameter.GetMixerPlaybackMute(section, j);
+                    // Same override as for the input mixer: when both values are 1, MUTE is sent
                     // as 0.
                     if (MixerParameter.GetMixerPlaybackMute(section, j) == 1 && MixerParameter.GetMixerPlaybackSolo(section, j) == 1)
                     {
                         //ソロ信号のみだったら消音にする。
-                        point = 0;
+                        muteValue = 0;
                     }
 
                     handler.AppendEditBufferUnit
                         (ref editsBuffer, handler.CreateEditBufferUnit
                         (section, j,
-                        (byte)PrmPlayback.MUTE, point));
+                        (byte)PrmPlayback.MUTE, muteValue));
 
                     //ソロ
                     handler.AppendEditBufferUnit
@@ -1748,7 +1742,7 @@ namespace CyvaVik
 
             //電話に送る番地
             handler.AppendEditBufferUnit(ref editsBuffer, handler.CreateEditBufferUnit
-                (Section.CONTROL, (byte)0, (byte)PrmControl.PHONES2_SELECT, (ushort)MixerParameter.GetPhone2AssignedNumber()));
+                (Section.CONTROL, 0, (byte)PrmControl.PHONES2_SELECT, (ushort)MixerParameter.GetPhone2AssignedNumber()));
 
             // MIDI送信
             SharedMIDIManager.SendSysexEditBuffer(editsBuffer, null, null);
@@ -1758,7 +1752,7 @@ namespace CyvaVik
         {
             // outputNo selects one output in both the input and the playback mixer, each guarded
             // by its own array length. If it is outside both, an empty edit buffer is still sent.
-            CyvaVik.MIDIMessageHandler.MIDIMessageHandler_Windows handler = CyvaVik.MIDIMessageHandler.MIDIMessageHandlerFactory.CreateHandler(108);
+            CyvaVik.MIDIMessageHandler.MIDIMessageHandler_Windows handler = CyvaVik.MIDIMessageHandler.MIDIMessageHandlerFactory.CreateHandler(SysExConst.ZM_DEVICE_ID_D268);
             EditBuffer_t editsBuffer = handler.CreateEditBuffer();
 
             if (outputNo < MixerParameter.Instance.Mixer.Input.Output.Length)
@@ -1855,17 +1849,17 @@ namespace CyvaVik
             // unchanged.
             ushort ret = editBufferUnit.paramValue;
 
-            // The mixer checks cover ten consecutive sections from each base: MIXER_INPUT to
-            // MIXER_INPUT + 9, and the same for playback.
+            // The mixer checks cover ten consecutive sections from each base: INPUT_MAIN to
+            // INPUT_ADAT78, and the same for playback.
             if (editBufferUnit.section == (byte)Section.PREAMP)
             {
                 ret = ValidatingParameterValuePreamp((PrmPreAmp)editBufferUnit.paramNumber, ret);
             }
-            else if (editBufferUnit.section >= (byte)Section.INPUT_MAIN && editBufferUnit.section <= (byte)(Section.INPUT_MAIN + 9))
+            else if (editBufferUnit.section >= (byte)Section.INPUT_MAIN && editBufferUnit.section <= (byte)Section.INPUT_ADAT78)
             {
                 ret = ValidatingParameterValueInputMixer((PrmInput)editBufferUnit.paramNumber, ret);
             }
-            else if (editBufferUnit.section >= (byte)Section.PLAYBACK_MAIN && editBufferUnit.section <= (byte)(Section.PLAYBACK_MAIN + 9))
+            else if (editBufferUnit.section >= (byte)Section.PLAYBACK_MAIN && editBufferUnit.section <= (byte)Section.PLAYBACK_ADAT78)
             {
                 ret = ValidatingParameterValuePlaybackMixer((PrmPlayback)editBufferUnit.paramNumber, ret);
             }

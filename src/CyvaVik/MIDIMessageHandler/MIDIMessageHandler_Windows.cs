@@ -137,7 +137,7 @@ namespace CyvaVik.MIDIMessageHandler
         /// </summary>
         public ushort GetNumberOfReceivedGlobalSetting(ushort length)
         {
-            return (ushort)((length - 6) / 2);
+            return (ushort)((length - GLOBAL_SETTING_MIN_LENGTH) / 2);
         }
 
         /// <summary>
