@@ -58,8 +58,8 @@ namespace Camel.ViewModel
         public bool LoopBack
         {
             // Loopback is read and written on channel 0 only.
-            get { return DataConverter.ConvertUshortToBool(MixerParameter.GetLoopBack((ushort)0)); }
-            set { MixerParameter.SetLoopBack((ushort)0, DataConverter.ConvertBoolToUshort(value)); }
+            get { return DataConverter.ConvertUshortToBool(MixerParameter.GetLoopBack(0)); }
+            set { MixerParameter.SetLoopBack(0, DataConverter.ConvertBoolToUshort(value)); }
         }
         #endregion
 
@@ -82,7 +82,7 @@ namespace Camel.ViewModel
                         // even if the send does not reach a device.
                         this.ClockSource = (ClockSource)value;
                         OnPropertyChanged("ClockSource");
-                        MIDIManager.SendParameterChange(MIDI.Section.CONTROL, (byte)0, (byte)12, value);
+                        MIDIManager.SendParameterChange(MIDI.Section.CONTROL, 0, (byte)PrmControl.CHANGE_CLK_SOURCE, value);
                     },
                     param => true
                 );
@@ -104,7 +104,7 @@ namespace Camel.ViewModel
                         LoopBack = value;
                         // The value sent is read back from MixerParameter after the store, not
                         // taken from the control.
-                        MIDIManager.SendParameterChange(mixerControl.Section, mixerControl.Channel, mixerControl.Parameter, (ushort)MixerParameter.GetLoopBack(mixerControl.Channel));
+                        MIDIManager.SendParameterChange(mixerControl.Section, mixerControl.Channel, mixerControl.Parameter, MixerParameter.GetLoopBack(mixerControl.Channel));
                         OnPropertyChanged("LoopBack");
 
                         // Raised last, so listeners see the stored value.

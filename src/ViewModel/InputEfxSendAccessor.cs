@@ -23,7 +23,7 @@ namespace Camel.ViewModel
                 ushort d = DataConverter.ConvertDoubleToQ8_6(value);
                 MixerParameter.SetInputEfxSend(ch, d);
                 // Writing channel 8 also writes channel 9.
-                if (ch == 8) MixerParameter.SetInputEfxSend(ch + 1, d);
+                if (ch == Constants.ChannelSPDIF) MixerParameter.SetInputEfxSend(ch + 1, d);
             }
         }
     }

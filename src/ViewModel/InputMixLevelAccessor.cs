@@ -24,7 +24,7 @@ namespace Camel.ViewModel
                 ushort d = DataConverter.ConvertDoubleToQ8_6(value);
                 MixerParameter.SetInputMixLevel(ch, d);
                 // Channel 8 also writes channel 9.
-                if (ch == 8) MixerParameter.SetInputMixLevel(ch + 1, d);
+                if (ch == Constants.ChannelSPDIF) MixerParameter.SetInputMixLevel(ch + 1, d);
             }
         }
     }

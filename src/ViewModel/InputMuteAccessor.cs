@@ -23,7 +23,7 @@ namespace Camel.ViewModel
             {
                 ushort d = DataConverter.ConvertBoolToUshort(value);
                 MixerParameter.SetMixerInputMute(ch, d);
-                if (ch == 8) MixerParameter.SetMixerInputMute(ch + 1, d);
+                if (ch == Constants.ChannelSPDIF) MixerParameter.SetMixerInputMute(ch + 1, d);
             }
         }
     }

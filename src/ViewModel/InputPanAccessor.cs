@@ -21,7 +21,7 @@ namespace Camel.ViewModel
                 // The cast truncates, so 37.8 is stored as 37.
                 MixerParameter.SetInputPan(ch, (ushort)value);
                 // Channel 8 is mirrored into channel 9.
-                if (ch == 8) MixerParameter.SetInputPan(ch + 1, (ushort)value);
+                if (ch == Constants.ChannelSPDIF) MixerParameter.SetInputPan(ch + 1, (ushort)value);
             }
         }
     }

@@ -131,7 +131,7 @@ namespace Camel.ViewModel
                     MixerParameter.SetInputPhase(ch, phase);
                     // Channels 8 and 9 are kept as a pair. Setting phase on 8 writes the same
                     // value to 9. Setting 9 leaves 8 unchanged.
-                    if (ch == 8)
+                    if (ch == Constants.ChannelSPDIF)
                     {
                         MixerParameter.SetInputPhase(ch + 1, phase);
                     }
@@ -425,7 +425,7 @@ namespace Camel.ViewModel
                             // The last argument is true only for channel 8, which matches the
                             // setter that also writes channel 9. Only channel 8's stored value is
                             // read and sent.
-                            MIDIManager.SendParameterChange(control.Section, control.Channel, control.Parameter, MixerParameter.GetInputPhase(control.Channel), control.Channel == (byte)8 ? true : false);
+                            MIDIManager.SendParameterChange(control.Section, control.Channel, control.Parameter, MixerParameter.GetInputPhase(control.Channel), control.Channel == Constants.ChannelSPDIF);
                             OnPropertyChanged("Phase");
                             if (ParameterChanged != null)
                             {
@@ -511,7 +511,7 @@ namespace Camel.ViewModel
                     AutoGain[i] = BlinkState.Stop;
                     if (needSendCommand)
                     {
-                        MIDIManager.SendParameterChange(MIDI.Section.PREAMP, (byte)i, (byte)1, 0);
+                        MIDIManager.SendParameterChange(MIDI.Section.PREAMP, (byte)i, (byte)PrmPreAmp.AUTO, 0);
                     }
                 }
             }

@@ -17,7 +17,7 @@ namespace Camel.ViewModel
                 ushort d = DataConverter.ConvertBoolToUshort(value);
                 MixerParameter.SetMixerInputSolo(ch, d);
                 // Channel 8 also sets channel 9.
-                if(ch==8) MixerParameter.SetMixerInputSolo(ch+1, d);
+                if(ch==Constants.ChannelSPDIF) MixerParameter.SetMixerInputSolo(ch+1, d);
             }
         }
     }

@@ -280,12 +280,12 @@ namespace Camel.ViewModel
                 // others are closed.
                 CloseDialogs(true);
 
-                if ((int)MixerSection >= 8)
+                if (MixerSection >= Camel.MixerSection.ADAT56)
                 {
                     MixerSection = Camel.MixerSection.MainOut;
                     OnPropertyChanged("MixerSection");
                 }
-                else if((int)MixerSection >= 7 && SampleRate > 96000)
+                else if(MixerSection >= Camel.MixerSection.ADAT34 && SampleRate > 96000)
                 {
                     MixerSection = Camel.MixerSection.MainOut;
                     OnPropertyChanged("MixerSection");
@@ -395,7 +395,7 @@ namespace Camel.ViewModel
                 if (efxEnableCommand == null)
                 {
                     // "Cancel" turns off send effect 0. Any other non-null parameter clears
-                    // upsampling locally and sends 0 for CONTROL parameter 21. In both cases the
+                    // upsampling locally and sends 0 for CONTROL UPSAMPLING. In both cases the
                     // whole memory is then resent and the views refreshed.
                     efxEnableCommand = new RelayCommand(param =>
                     {
@@ -410,7 +410,7 @@ namespace Camel.ViewModel
                             else
                             {
                                 MixerParameter.SetUpsamplingEnabled(0);
-                                MIDIManager.SendParameterChange(Camel.MIDI.Section.CONTROL, (byte)0, (byte)21, (ushort)0);
+                                MIDIManager.SendParameterChange(Camel.MIDI.Section.CONTROL, 0, (byte)Camel.MIDI.PrmControl.UPSAMPLING, 0);
                             }
                             MIDIManager.SendMemoryParameters();
                             UpdateProperties();
@@ -432,9 +432,9 @@ namespace Camel.ViewModel
                 {
                     panelStateCommand = new RelayCommand(param =>
                     {
-                        IMixerControl iValue = (IMixerControl)param;
+                        IMixerControl control = (IMixerControl)param;
                         // Channel indexes the two-entry button array, so it must be 0 or 1.
-                        PanelButtonState[iValue.Channel] = (bool)iValue.Data;
+                        PanelButtonState[control.Channel] = (bool)control.Data;
                         OnPropertyChanged("Panel");
                     },
                     param => true
@@ -512,16 +512,16 @@ namespace Camel.ViewModel
                             {
                                 // Both clear calls always run, because neither is skipped when the
                                 // other returns false. Either false result deselects the memory.
-                                bool deviceReset = true;
+                                bool isIgnored = true;
                                 if (MixerViewModel.ClearMutes() == false)
                                 {
-                                    deviceReset = false;
+                                    isIgnored = false;
                                 }
                                 if (MasterViewModel.ClearMute() == false)
                                 {
-                                    deviceReset = false;
+                                    isIgnored = false;
                                 }
-                                if (deviceReset == false)
+                                if (isIgnored == false)
                                 {
                                     MemoryViewModel.ResetMemorySelect();
                                 }
@@ -546,7 +546,7 @@ namespace Camel.ViewModel
                     {
                         if (param is System.Windows.Controls.CheckBox box)
                         {
-                            MIDIManager.SendParameterChange(Camel.MIDI.Section.CONTROL, (byte)0, (byte)20, DataConverter.ConvertBoolToUshort((bool)box.IsChecked));
+                            MIDIManager.SendParameterChange(Camel.MIDI.Section.CONTROL, 0, (byte)Camel.MIDI.PrmControl.OFFMODE_SETTING, DataConverter.ConvertBoolToUshort((bool)box.IsChecked));
                         }
                     },
                     param => true
@@ -581,12 +581,12 @@ namespace Camel.ViewModel
                         }
                         else
                         {
-                            if (param is IMixerControl iValue)
+                            if (param is IMixerControl control)
                             {
                                 // The toggle goes through the setter first, so the value sent and
                                 // the value notified are both the new state.
                                 UpsamplingEnabled = !UpsamplingEnabled;
-                                MIDIManager.SendParameterChange(iValue.Section, iValue.Channel, iValue.Parameter, DataConverter.ConvertBoolToUshort(UpsamplingEnabled));
+                                MIDIManager.SendParameterChange(control.Section, control.Channel, control.Parameter, DataConverter.ConvertBoolToUshort(UpsamplingEnabled));
                                 OnPropertyChanged("UpsamplingEnabled");
                                 MasterViewModel.UpdateEfxEnable();
                             }
@@ -606,12 +606,12 @@ namespace Camel.ViewModel
                 if (phone2AssignCommand == null)
                 {
                     // The parameter must be a boxed int. It is stored locally, sent as CONTROL
-                    // parameter 18, and clears the memory selection.
+                    // PHONES2_SELECT, and clears the memory selection.
                     phone2AssignCommand = new RelayCommand(param =>
                     {
                         int iValue = (int)param;
                         Phone2AssignedNumber = iValue;
-                        MIDIManager.SendParameterChange(Camel.MIDI.Section.CONTROL, (byte)0, (byte)18, (ushort)iValue);
+                        MIDIManager.SendParameterChange(Camel.MIDI.Section.CONTROL, 0, (byte)Camel.MIDI.PrmControl.PHONES2_SELECT, (ushort)iValue);
                         MemoryViewModel.ResetMemorySelect();
                     },
                     param => true
@@ -703,9 +703,9 @@ namespace Camel.ViewModel
                 break;
 
                 case Camel.MIDI.Section.CONTROL:
-                // Of the CONTROL parameters, only number 16 is handled here. Other sections are
+                // Of the CONTROL parameters, only LOCK_STATUS is handled here. Other sections are
                 // ignored.
-                if (editBufferUnit.paramNumber == (byte)16)
+                if (editBufferUnit.paramNumber == (byte)Camel.MIDI.PrmControl.LOCK_STATUS)
                 {
                     ControlViewModel.UpdateClockSourceState(editBufferUnit.paramValue);
                 }

@@ -142,7 +142,7 @@ namespace Camel.ViewModel
                         }
                         else
                         {
-                            IMixerControl control2 = (IMixerControl)param;
+                            IMixerControl mixerControl = (IMixerControl)param;
 
                             if (param != null)
                             {
@@ -151,29 +151,29 @@ namespace Camel.ViewModel
                                 if (MainViewModel.Instance.UpsamplingEnabled)
                                 {
                                     MainViewModel.UpdateUpsampling(false);
-                                    MIDIManager.SendParameterChange(MIDI.Section.CONTROL, (byte)0, (byte)PrmControl.UPSAMPLING, MixerParameter.GetUpsamplingEnabled());
+                                    MIDIManager.SendParameterChange(MIDI.Section.CONTROL, 0, (byte)PrmControl.UPSAMPLING, MixerParameter.GetUpsamplingEnabled());
                                 }
 
                                 // Data holds the state before the click, so the stored value is
                                 // its inverse. With no Data, the value follows the upsampling flag
                                 // as read after it may have been cleared.
-                                if (control2.Data != null)
+                                if (mixerControl.Data != null)
                                 {
-                                    EfxEnable = !(bool)control2.Data;
+                                    EfxEnable = !(bool)mixerControl.Data;
                                 }
                                 else
                                 {
                                     EfxEnable = !MainViewModel.Instance.UpsamplingEnabled;
                                 }
 
-                                // The value is read back for control2.Channel, while the setter
+                                // The value is read back for mixerControl.Channel, while the setter
                                 // always writes index 0.
-                                MIDIManager.SendParameterChange(control2.Section, control2.Channel, control2.Parameter, MixerParameter.GetSendEffectEnable(control2.Channel));
+                                MIDIManager.SendParameterChange(mixerControl.Section, mixerControl.Channel, mixerControl.Parameter, MixerParameter.GetSendEffectEnable(mixerControl.Channel));
                                 OnPropertyChanged("EfxEnable");
 
                                 if (ParameterChanged != null)
                                 {
-                                    ParameterChanged(this, new ParameterChangeEventArgs(control2.Section, control2.Channel, control2.Parameter));
+                                    ParameterChanged(this, new ParameterChangeEventArgs(mixerControl.Section, mixerControl.Channel, mixerControl.Parameter));
                                 }
                             }
                         }

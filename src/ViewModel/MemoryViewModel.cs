@@ -206,20 +206,20 @@ namespace Camel.ViewModel
 
         private void SelectMemory(int ch, LoadActiion action)
         {
-            int isLoaded;
+            int result;
             if (this.BlinkTimer.IsEnabled)
             {
                 this.BlinkTimer.Stop();
                 // A press in save mode stops the blinking first, then saves.
-                isLoaded = SaveMemory(ch);
+                result = SaveMemory(ch);
             }
             else
             {
-                isLoaded = LoadMemory(ch, action);
+                result = LoadMemory(ch, action);
             }
             // 0 selects the memory and 1 clears all LEDs. 2 (already selected) and -1 (alert
             // shown) leave the LEDs as they are.
-            if (isLoaded == 0)
+            if (result == 0)
             {
                 this.currentMemory = ch;
                 for (int i = 0; i < numberOfMemories; i++) {
@@ -227,7 +227,7 @@ namespace Camel.ViewModel
                 }
                 this.OnPropertyChanged("MemoryState");
             }
-            else if (isLoaded == 1)
+            else if (result == 1)
             {
                 for (int i = 0; i < numberOfMemories; i++) {
                     this.MemoryState[i] = false;
@@ -329,7 +329,7 @@ namespace Camel.ViewModel
 
                     // Update Upsampling state
 					if (action == LoadActiion.DisableUpsampling)
-    					MIDIManager.SendParameterChange(MIDI.Section.CONTROL, (byte)0, (byte)PrmControl.UPSAMPLING, 0);
+    					MIDIManager.SendParameterChange(MIDI.Section.CONTROL, 0, (byte)PrmControl.UPSAMPLING, 0);
                     
                     // Returns 0 before this work runs, so the LEDs change before parameters are
                     // sent. Only the wait runs on a pool thread; the send, the event and

@@ -89,17 +89,17 @@ namespace Camel.ViewModel
                                 MIDI.Section.PLAYBACK_MAIN,
                                 c.Channel,
                                 c.Parameter,
-                                MixerParameter.GetPlaybackPhase((int)c.Channel));
+                                MixerParameter.GetPlaybackPhase(c.Channel));
                             MIDIManager.SendParameterChange(
                                 MIDI.Section.PLAYBACK_MAIN,
                                 (byte)(c.Channel + 1),
                                 c.Parameter,
-                                MixerParameter.GetPlaybackPhase((int)c.Channel));
+                                MixerParameter.GetPlaybackPhase(c.Channel));
 
 
                             OnPropertyChanged("PlaybackPhase");
                             // Raised only after the store and both sends.
-                            if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, (int)c.Channel, (int)c.Parameter));
+                            if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, c.Channel, c.Parameter));
                         }
                     },
                         param => { return true; }
@@ -136,12 +136,12 @@ namespace Camel.ViewModel
                                     MIDI.Section.PLAYBACK_MAIN,
                                     c.Channel,
                                     c.Parameter,
-                                    MixerParameter.GetPlaybackEfxSend((int)c.Channel));
+                                    MixerParameter.GetPlaybackEfxSend(c.Channel));
                                 MIDIManager.SendParameterChange(
                                     MIDI.Section.PLAYBACK_MAIN,
                                     (byte)(c.Channel + 1),
                                     c.Parameter,
-                                    MixerParameter.GetPlaybackEfxSend((int)c.Channel));
+                                    MixerParameter.GetPlaybackEfxSend(c.Channel));
 
                                 OnPropertyChanged("PlaybackEfxSend");
                             }
@@ -154,12 +154,12 @@ namespace Camel.ViewModel
                                     MIDI.Section.INPUT_MAIN,
                                     c.Channel,
                                     c.Parameter,
-                                    MixerParameter.GetInputEfxSend((int)c.Channel),
-                                    c.Channel == 8);
+                                    MixerParameter.GetInputEfxSend(c.Channel),
+                                    c.Channel == Constants.ChannelSPDIF);
                                 OnPropertyChanged("InputEfxSend");
                             }
 
-                            if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, (int)c.Channel, (int)c.Parameter));
+                            if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, c.Channel, c.Parameter));
                         }
                     },
                         param => { return true; }
@@ -192,13 +192,13 @@ namespace Camel.ViewModel
                                     c.Section,
                                     c.Channel,
                                     c.Parameter,
-                                    MixerParameter.GetPlaybackPan((int)c.Channel));
+                                    MixerParameter.GetPlaybackPan(c.Channel));
 
                                 MIDIManager.SendParameterChange(
                                     c.Section,
                                     (byte)(c.Channel + 1),
                                     c.Parameter,
-                                    MixerParameter.GetPlaybackPan((int)c.Channel));
+                                    MixerParameter.GetPlaybackPan(c.Channel));
 
                                 OnPropertyChanged("PlaybackPan");
                             }
@@ -209,12 +209,12 @@ namespace Camel.ViewModel
                                     c.Section,
                                     c.Channel,
                                     c.Parameter,
-                                    MixerParameter.GetInputPan((int)c.Channel),
-                                    c.Channel == 8);
+                                    MixerParameter.GetInputPan(c.Channel),
+                                    c.Channel == Constants.ChannelSPDIF);
                                 OnPropertyChanged("InputPan");
                             }
 
-                            if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, (int)c.Channel, (int)c.Parameter));
+                            if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, c.Channel, c.Parameter));
                         },
 
                         param => { return true; }
@@ -267,7 +267,7 @@ namespace Camel.ViewModel
                                                 c.Section,
                                                 c.Channel,
                                                 c.Parameter,
-                                                (ushort)1,
+                                                1,
                                                 true);
                                         }
                                         else if (b)
@@ -278,7 +278,7 @@ namespace Camel.ViewModel
                                                 c.Section,
                                                 c.Channel,
                                                 c.Parameter,
-                                                MixerParameter.GetMixerPlaybackMute((int)c.Channel),
+                                                MixerParameter.GetMixerPlaybackMute(c.Channel),
                                                 true);
                                         }
                                         else
@@ -289,19 +289,18 @@ namespace Camel.ViewModel
                                                 c.Section,
                                                 c.Channel,
                                                 c.Parameter,
-                                                (ushort)0,
+                                                0,
                                                 true);
                                         }
 
                                         // Solo becomes the opposite of the requested mute. Its
-                                        // stored value is read back and sent as parameter 1, the
-                                        // solo parameter, as in ClearSolos.
+                                        // stored value is read back and sent, as in ClearSolos.
                                         this.PlaybackSolo[c.Channel] = !b;
                                         MIDIManager.SendParameterChange(
                                             c.Section,
                                             c.Channel,
-                                            (byte)1,
-                                            MixerParameter.GetMixerPlaybackSolo((int)c.Channel),
+                                            (byte)PrmPlayback.SOLO,
+                                            MixerParameter.GetMixerPlaybackSolo(c.Channel),
                                             true);
                                     }
                                     else
@@ -324,15 +323,15 @@ namespace Camel.ViewModel
                                         // This is the input counterpart of the playback branch.
                                         // Here the pair argument is true only for channel 8.
                                         if (MixerParameter.GetMixerPlaybackSoloFlags() == 0 &&
-                                            MixerParameter.SoloEnabledOnlyOneOnInputMixer(c.Channel, c.Channel == 8))
+                                            MixerParameter.SoloEnabledOnlyOneOnInputMixer(c.Channel, c.Channel == Constants.ChannelSPDIF))
                                         {
                                             this.InputMute[c.Channel] = true;
                                             MIDIManager.SendParameterChange(
                                                 c.Section,
                                                 c.Channel,
                                                 c.Parameter,
-                                                (ushort)1,
-                                                c.Channel == 8);
+                                                1,
+                                                c.Channel == Constants.ChannelSPDIF);
                                         }
                                         else if (b)
                                         {
@@ -340,8 +339,8 @@ namespace Camel.ViewModel
                                                 c.Section,
                                                 c.Channel,
                                                 c.Parameter,
-                                                MixerParameter.GetMixerInputMute((int)c.Channel),
-                                                c.Channel == 8);
+                                                MixerParameter.GetMixerInputMute(c.Channel),
+                                                c.Channel == Constants.ChannelSPDIF);
                                         }
                                         else
                                         {
@@ -349,8 +348,8 @@ namespace Camel.ViewModel
                                                 c.Section,
                                                 c.Channel,
                                                 c.Parameter,
-                                                (ushort)0,
-                                                c.Channel == 8);
+                                                0,
+                                                c.Channel == Constants.ChannelSPDIF);
 
                                         }
                                         // The solo sent below is !b directly rather than read
@@ -360,9 +359,9 @@ namespace Camel.ViewModel
                                         MIDIManager.SendParameterChange(
                                             c.Section,
                                             c.Channel,
-                                            (byte)1,
+                                            (byte)PrmInput.SOLO,
                                             DataConverter.ConvertBoolToUshort(!b),
-                                                c.Channel == 8);
+                                                c.Channel == Constants.ChannelSPDIF);
                                     }
                                     else
                                     {
@@ -372,7 +371,7 @@ namespace Camel.ViewModel
                                             c.Channel,
                                             c.Parameter,
                                             DataConverter.ConvertBoolToUshort(b),
-                                            c.Channel == 8);
+                                            c.Channel == Constants.ChannelSPDIF);
                                     }
                                 }
                                 
@@ -382,7 +381,7 @@ namespace Camel.ViewModel
                                 OnPropertyChanged("PlaybackMute");
                                 OnPropertyChanged("PlaybackSolo");
 
-                                if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, (int)c.Channel, (int)c.Parameter));
+                                if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, c.Channel, c.Parameter));
                             },
                             param => { return true; }
                         );
@@ -417,7 +416,7 @@ namespace Camel.ViewModel
 
                                     // Read back so both paired playback channels get the stored
                                     // value.
-                                    ushort ust = MixerParameter.GetMixerPlaybackSolo((int)c.Channel);
+                                    ushort ust = MixerParameter.GetMixerPlaybackSolo(c.Channel);
 
                                     MIDIManager.SendParameterChange(
                                         c.Section,
@@ -431,37 +430,37 @@ namespace Camel.ViewModel
                                         c.Parameter,
                                         ust);
 
-                                    // Parameter 0 is mute. The override is sent only when the
-                                    // stored mute is set.
-                                    if (MixerParameter.GetMixerPlaybackMute((int)c.Channel) > 0)
+                                    // The mute override is sent only when the stored mute is
+                                    // set.
+                                    if (MixerParameter.GetMixerPlaybackMute(c.Channel) > 0)
                                     {
                                         if (ust != 0)
                                         {
                                             MIDIManager.SendParameterChange(
                                                 c.Section,
                                                 c.Channel,
-                                                (byte)0,
-                                                (ushort)0);
+                                                (byte)PrmPlayback.MUTE,
+                                                0);
 
                                             MIDIManager.SendParameterChange(
                                                 c.Section,
                                                 (byte)(c.Channel + 1),
-                                                (byte)0,
-                                                (ushort)0);
+                                                (byte)PrmPlayback.MUTE,
+                                                0);
                                         }
                                         else
                                         {
                                             MIDIManager.SendParameterChange(
                                                 c.Section,
                                                 c.Channel,
-                                                (byte)0,
-                                                (ushort)1);
+                                                (byte)PrmPlayback.MUTE,
+                                                1);
 
                                             MIDIManager.SendParameterChange(
                                                 c.Section,
                                                 (byte)(c.Channel + 1),
-                                                (byte)0,
-                                                (ushort)1);
+                                                (byte)PrmPlayback.MUTE,
+                                                1);
                                         }
                                     }
                                 }
@@ -470,7 +469,7 @@ namespace Camel.ViewModel
                                     this.InputSolo[c.Channel] = b;
                                     OnPropertyChanged("InputSolo");
 
-                                    ushort ust = MixerParameter.GetMixerInputSolo((int)c.Channel);
+                                    ushort ust = MixerParameter.GetMixerInputSolo(c.Channel);
 
                                     // The solo send goes to this channel alone, without the pair
                                     // argument.
@@ -480,7 +479,7 @@ namespace Camel.ViewModel
                                         c.Parameter,
                                         ust);
 
-                                    if (MixerParameter.GetMixerInputMute((int)c.Channel) > 0)
+                                    if (MixerParameter.GetMixerInputMute(c.Channel) > 0)
                                     {
                                         if (ust != 0)
                                         {
@@ -489,18 +488,18 @@ namespace Camel.ViewModel
                                             MIDIManager.SendParameterChange(
                                                 c.Section,
                                                 c.Channel,
-                                                (byte)0,
-                                                (ushort)0,
-                                                c.Channel == 8);
+                                                (byte)PrmInput.MUTE,
+                                                0,
+                                                c.Channel == Constants.ChannelSPDIF);
                                         }
                                         else
                                         {
                                             MIDIManager.SendParameterChange(
                                                 c.Section,
                                                 c.Channel,
-                                                (byte)0,
-                                                (ushort)1,
-                                                c.Channel == 8);
+                                                (byte)PrmInput.MUTE,
+                                                1,
+                                                c.Channel == Constants.ChannelSPDIF);
                                         }
                                     }
                                 }
@@ -510,7 +509,7 @@ namespace Camel.ViewModel
                                 OnPropertyChanged("InputMute");
                                 OnPropertyChanged("PlaybackMute");
 
-                                if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, (int)c.Channel, (int)c.Parameter));
+                                if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, c.Channel, c.Parameter));
                             },
                             param => { return true; }
                         );
@@ -545,13 +544,13 @@ namespace Camel.ViewModel
                                         c.Section,
                                         c.Channel,
                                         c.Parameter,
-                                        MixerParameter.GetPlaybackMixLevel((int)c.Channel));
+                                        MixerParameter.GetPlaybackMixLevel(c.Channel));
 
                                     MIDIManager.SendParameterChange(
                                         c.Section,
                                         (byte)(c.Channel + 1),
                                         c.Parameter,
-                                        MixerParameter.GetPlaybackMixLevel((int)c.Channel));
+                                        MixerParameter.GetPlaybackMixLevel(c.Channel));
                                 }
                                 else
                                 {
@@ -562,12 +561,12 @@ namespace Camel.ViewModel
                                         c.Section,
                                         c.Channel,
                                         c.Parameter,
-                                        MixerParameter.GetInputMixLevel((int)c.Channel),
-                                        c.Channel == 8);
+                                        MixerParameter.GetInputMixLevel(c.Channel),
+                                        c.Channel == Constants.ChannelSPDIF);
                                     
                                 }
 
-                                if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, (int)c.Channel, (int)c.Parameter));
+                                if (ParameterChanged != null) ParameterChanged(this, new ParameterChangeEventArgs(c.Section, c.Channel, c.Parameter));
                             },
                             param => { return true; }
                         );
@@ -583,7 +582,7 @@ namespace Camel.ViewModel
         /// </summary>
         public bool ClearSolos()
         {
-            bool f = true;
+            bool isIgnored = true;
 
             MIDI.Section inpSec = MixerParameter.GetInputMixerSection();
 
@@ -596,16 +595,16 @@ namespace Camel.ViewModel
                     // A soloed channel that is stored-muted may have been sent mute 0 while
                     // soloed. Its stored mute is resent before the solo is released.
                     if (MixerParameter.GetMixerInputMute(i) > 0)
-                        MIDIManager.SendParameterChange(inpSec, (byte)i, (byte)0, MixerParameter.GetMixerInputMute(i), i==8);
+                        MIDIManager.SendParameterChange(inpSec, (byte)i, (byte)PrmInput.MUTE, MixerParameter.GetMixerInputMute(i), i == Constants.ChannelSPDIF);
                     // This writes through MixerParameter directly, so channel 8 does not also
                     // clear channel 9 here.
                     MixerParameter.SetMixerInputSolo(i, 0);
-                    MIDIManager.SendParameterChange(inpSec, (byte)i, (byte)1, MixerParameter.GetMixerInputSolo(i));
-                    f = false;
+                    MIDIManager.SendParameterChange(inpSec, (byte)i, (byte)PrmInput.SOLO, MixerParameter.GetMixerInputSolo(i));
+                    isIgnored = false;
                 }
             }
 
-            MIDI.Section paySec = MixerParameter.GetPlaybackMixerSection();
+            MIDI.Section playbackSec = MixerParameter.GetPlaybackMixerSection();
 
             // Only the even playback channels 0 to 18 are read. Each value is sent for that
             // channel and its odd partner, 10 pairs in all.
@@ -615,14 +614,14 @@ namespace Camel.ViewModel
                 {
                     if (MixerParameter.GetMixerPlaybackMute(i) > 0)
                     {
-                        MIDIManager.SendParameterChange(paySec, (byte)i, (byte)0, MixerParameter.GetMixerPlaybackMute(i));
-                        MIDIManager.SendParameterChange(paySec, (byte)(i + 1), (byte)0, MixerParameter.GetMixerPlaybackMute(i));
+                        MIDIManager.SendParameterChange(playbackSec, (byte)i, (byte)PrmPlayback.MUTE, MixerParameter.GetMixerPlaybackMute(i));
+                        MIDIManager.SendParameterChange(playbackSec, (byte)(i + 1), (byte)PrmPlayback.MUTE, MixerParameter.GetMixerPlaybackMute(i));
                     }
                     // Only the even channel's stored solo is reset.
                     MixerParameter.SetMixerPlaybackSolo(i, 0);
-                    MIDIManager.SendParameterChange(paySec, (byte)i, (byte)1, MixerParameter.GetMixerPlaybackSolo(i));
-                    MIDIManager.SendParameterChange(paySec, (byte)(i+1), (byte)1, MixerParameter.GetMixerPlaybackSolo(i));
-                    f = false;
+                    MIDIManager.SendParameterChange(playbackSec, (byte)i, (byte)1, MixerParameter.GetMixerPlaybackSolo(i));
+                    MIDIManager.SendParameterChange(playbackSec, (byte)(i+1), (byte)1, MixerParameter.GetMixerPlaybackSolo(i));
+                    isIgnored = false;
                 }
             }
 
@@ -631,7 +630,7 @@ namespace Camel.ViewModel
             OnPropertyChanged("PlaybackMute");
             OnPropertyChanged("PlaybackSolo");
 
-            return f;
+            return isIgnored;
         }
 
         /// <summary>
@@ -643,7 +642,7 @@ namespace Camel.ViewModel
             // no mute was set.
             if (SoloIsOperating()) return true;
 
-            bool f = true;
+            bool isIgnored = true;
             MIDI.Section inpSec = MixerParameter.GetInputMixerSection();
 
             for (int i = 0; i < 18; i++)
@@ -653,12 +652,12 @@ namespace Camel.ViewModel
                 {
                     // The stored value is reset first so the send reads back 0.
                     MixerParameter.SetMixerInputMute(i, 0);
-                    MIDIManager.SendParameterChange(inpSec, (byte)i, (byte)0, MixerParameter.GetMixerInputMute(i), i==8);
-                    f = false;
+                    MIDIManager.SendParameterChange(inpSec, (byte)i, (byte)PrmInput.MUTE, MixerParameter.GetMixerInputMute(i), i == Constants.ChannelSPDIF);
+                    isIgnored = false;
                 }
             }
 
-            MIDI.Section paySec = MixerParameter.GetPlaybackMixerSection();
+            MIDI.Section playbackSec = MixerParameter.GetPlaybackMixerSection();
 
             // Even playback channels only. The cleared value goes to both channels of each pair.
             for (int i = 0; i < 20; i += 2)
@@ -666,9 +665,9 @@ namespace Camel.ViewModel
                 if (MixerParameter.GetMixerPlaybackMute(i) > 0)
                 {
                     MixerParameter.SetMixerPlaybackMute(i, 0);
-                    MIDIManager.SendParameterChange(paySec, (byte)i, (byte)0, MixerParameter.GetMixerPlaybackMute(i));
-                    MIDIManager.SendParameterChange(paySec, (byte)(i + 1), (byte)0, MixerParameter.GetMixerPlaybackMute(i));
-                    f = false;
+                    MIDIManager.SendParameterChange(playbackSec, (byte)i, (byte)PrmPlayback.MUTE, MixerParameter.GetMixerPlaybackMute(i));
+                    MIDIManager.SendParameterChange(playbackSec, (byte)(i + 1), (byte)PrmPlayback.MUTE, MixerParameter.GetMixerPlaybackMute(i));
+                    isIgnored = false;
                 }
             }
 
@@ -677,7 +676,7 @@ namespace Camel.ViewModel
             OnPropertyChanged("PlaybackMute");
             OnPropertyChanged("PlaybackSolo");
 
-            return f;
+            return isIgnored;
         }
     }
 }
