@@ -56,9 +56,9 @@ namespace Camel.Converter
 			string t = parameter as string;
 
 			if (t == "Input")
-				return (Camel.MIDI.Section)(32 | val);
+				return (Camel.MIDI.Section)((int)Camel.MIDI.Section.INPUT_MAIN | val);
 			else if (t == "Playback")
-				return (Camel.MIDI.Section)(48 | val);
+				return (Camel.MIDI.Section)((int)Camel.MIDI.Section.PLAYBACK_MAIN | val);
 			else
 				return (Camel.MIDI.Section.NONE);
 		}

@@ -107,26 +107,26 @@ namespace Camel.DataManagement.D268
 
         public static FileStatus Load()
         {
-            Microsoft.Win32.OpenFileDialog sfDialog = new Microsoft.Win32.OpenFileDialog();
+            Microsoft.Win32.OpenFileDialog ofDialog = new Microsoft.Win32.OpenFileDialog();
 
             if (loadedFilePath == null)
             {
-                sfDialog.InitialDirectory =
+                ofDialog.InitialDirectory =
                     Environment.GetFolderPath(Environment.SpecialFolder.Personal) +
                     "\\UAC-8 MixEfx\\";
 
             }
-            sfDialog.Filter =
+            ofDialog.Filter =
                 Camel.Resource.LocalizeString.FileFilter;
 
-            if (sfDialog.ShowDialog() == false) { return FileStatus.Unknown; }
+            if (ofDialog.ShowDialog() == false) { return FileStatus.Unknown; }
 
             if (CyvaVik.MIDIManager.SharedMIDIManager.CanCommunication == true)
             {
                 // The path is recorded before the file is validated, so a later Save targets it
                 // even when LoadFrom reports InvalidFile.
-                loadedFilePath = sfDialog.FileName;
-                return LoadFrom(sfDialog.FileName);
+                loadedFilePath = ofDialog.FileName;
+                return LoadFrom(ofDialog.FileName);
             }
             else { return FileStatus.ConnectionError; }
         }
@@ -608,13 +608,13 @@ namespace Camel.DataManagement.D268
             for (int i = 0; i < editBuffer.numberOfBuffer; ++i)
             {
                 CyvaVik.EditBufferUnit_t unit = editBuffer.editBufferUnit[i];
-                // Each mixer range covers ten consecutive section codes, base through base + 9.
+                // Each mixer range covers ten consecutive section codes, from MAIN through ADAT78.
                 // The setters recover the output index with "& 15".
-                if ((unit.section >= (int)Camel.MIDI.Section.PLAYBACK_MAIN) && (unit.section <= (int)Camel.MIDI.Section.PLAYBACK_MAIN + 9))
+                if ((unit.section >= (int)Camel.MIDI.Section.PLAYBACK_MAIN) && (unit.section <= (int)Camel.MIDI.Section.PLAYBACK_ADAT78))
                 {
                     ParseEditBufferPlaybackMixer(unit);
                 }
-                else if ((unit.section >= (int)Camel.MIDI.Section.INPUT_MAIN) && (unit.section <= (int)Camel.MIDI.Section.INPUT_MAIN + 9))
+                else if ((unit.section >= (int)Camel.MIDI.Section.INPUT_MAIN) && (unit.section <= (int)Camel.MIDI.Section.INPUT_ADAT78))
                 {
                     ParseEditBufferInputMixer(unit);
                 }
