@@ -656,7 +656,7 @@ namespace Camel.Controls
         /// </summary>
         protected void UpdateValue(double position)
         {
-            double bufValue = Value;
+            double oldValue = Value;
 
             if (ProcessNewValue != null)
             {
@@ -675,11 +675,11 @@ namespace Camel.Controls
             }
 
             // Nothing is raised if Value stays the same, such as when dragging past a track end.
-            if (bufValue != Value)
+            if (oldValue != Value)
             {
                 if (NewValueChanged != null)
                 {
-                    NewValueChanged(this, new RoutedPropertyChangedEventArgs<double>(bufValue, Value));
+                    NewValueChanged(this, new RoutedPropertyChangedEventArgs<double>(oldValue, Value));
                 }
                 ExecuteCommand();
             }
@@ -747,14 +747,14 @@ namespace Camel.Controls
             valueTextBox.ContextMenu = null;
             valueTextBox.TextChanged += textBox_TextChanged;
             valueTextBox.KeyDown += textBox_KeyDown;
-            valueTextBox.PreviewMouseUp += valueTextBox_PreviewMouseLeftButtonUp;
+            valueTextBox.PreviewMouseUp += valueTextBox_PreviewMouseUp;
             valueTextBox.GotKeyboardFocus += valueTextBox_GotKeyboardFocus;
             valueTextBox.LostKeyboardFocus += valueTextBox_LostKeyboardFocus;
             var cs = ClickScope;
             cs.Y = RenderingOffset.Y + 3;
             ClickScope = cs;
 
-            //see valueTextBox_PreviewMouseLeftButtonUp
+            //see valueTextBox_PreviewMouseUp
         }
 
         /// <summary>
@@ -762,7 +762,7 @@ namespace Camel.Controls
         /// deferring SelectAll lets it run after that click, so later clicks place the caret
         /// normally.
         /// </summary>
-        private void valueTextBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void valueTextBox_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             if (followingGotFocus)
             {
@@ -788,9 +788,7 @@ namespace Camel.Controls
         /// </summary>
         private void valueTextBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            var textbox = sender as TextBox;
-
-            SetTextToValue(textbox);
+            SetTextToValue(sender as TextBox);
         }
 
         /// <summary>

@@ -221,22 +221,22 @@ namespace Camel.Controls
         #region 描画処理
         protected Uri GetImageUri()
         {
-            string Name;
+            string imageUri;
             switch (this.State)
             {
                 case SwitchState.Center:
                     // Rendering also moves the hit-test rectangle onto the drawn thumb (X 6, 14 or
                     // 22). thumbRect therefore follows State only after the next render.
                     this.thumbRect.X = 14;
-                    Name = Dir + "CenterOff.png";
+                    imageUri = Dir + "CenterOff.png";
                     break;
                 case SwitchState.Right:
                     this.thumbRect.X = 22;
-                    Name = Dir + "RightOff.png";
+                    imageUri = Dir + "RightOff.png";
                     break;
                 default:
                     this.thumbRect.X = 6;
-                    Name = Dir + "LeftOff.png";
+                    imageUri = Dir + "LeftOff.png";
                     break;
             }
 
@@ -244,18 +244,18 @@ namespace Camel.Controls
             // shows Off.
             if (this.IsEnabled && this.LEDOnf)
             {
-                Name = Name.Replace("Off.png", "On.png");
+                imageUri = imageUri.Replace("Off.png", "On.png");
             }
 
-            return new Uri(Name, UriKind.Absolute);
+            return new Uri(imageUri, UriKind.Absolute);
         }
 
         protected override void OnRender(DrawingContext drawingContext)
         {
             // A disabled switch is drawn at half opacity.
-            double Opacity = this.IsEnabled ? 1.0 : 0.5;
+            double opacity = this.IsEnabled ? 1.0 : 0.5;
 
-            drawingContext.PushOpacity(Opacity);
+            drawingContext.PushOpacity(opacity);
 
             BitmapImage img = new BitmapImage(GetImageUri());
             drawingContext.DrawImage(img, new Rect(0, 0, this.ActualWidth, this.ActualHeight));

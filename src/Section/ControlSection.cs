@@ -19,7 +19,7 @@ namespace Camel.Section
         {
             var s = (ControlSection)d;
             var value = (uint)e.NewValue;
-            s.fs44_1.Onf = value == 44100; ;
+            s.fs44_1.Onf = value == 44100;
             s.fs48.Onf = value == 48000;
             s.fs88_2.Onf = value == 88200;
             s.fs96.Onf = value == 96000;

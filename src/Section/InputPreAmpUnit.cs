@@ -17,8 +17,8 @@ namespace Camel.Section
         public static readonly DependencyProperty LevelClipProperty = DependencyProperty.Register("LevelClip", typeof(ushort), typeof(InputPreAmpUnit), new PropertyMetadata(((ushort)0), (d, e) =>
         {
             var i = d as InputPreAmpUnit;
-            var gain = (ushort)e.NewValue;
-            i.ClipLED.Onf = gain > 0;
+            var clip = (ushort)e.NewValue;
+            i.ClipLED.Onf = clip > 0;
         }));
 
         #endregion
@@ -29,7 +29,7 @@ namespace Camel.Section
         /// The default is NaN, so the first real value, even 0, counts as a change and reaches the
         /// slider.
         /// </summary>
-        public static readonly DependencyProperty InpuGainProperty = DependencyProperty.Register("InpuGain", typeof(double), typeof(InputPreAmpUnit), new PropertyMetadata((double)double.NaN, (d, e) =>
+        public static readonly DependencyProperty InpuGainProperty = DependencyProperty.Register("InpuGain", typeof(double), typeof(InputPreAmpUnit), new PropertyMetadata(double.NaN, (d, e) =>
         {
             var i = d as InputPreAmpUnit;
             var gain = (double)e.NewValue;

@@ -255,22 +255,22 @@ namespace Camel.Section
 		/// </summary>
 		double EfxSendSlider_ProcessNewValue(object sender, Camel.Controls.ProcessNewValueEventArgs e)
 		{
-			return SliderUtility.ConvertPositionToCurvedValue2((double)(e.Current), (double)(e.Length));
+			return SliderUtility.ConvertPositionToCurvedValue2(e.Current, e.Length);
 		}
 
 		double EfxSendSlider_ProcessThumbPosition(object sender, Camel.Controls.ProcessThumbPositionEventArgs e)
 		{
-			return SliderUtility.ConvertCurvedValueToPosition2(e.NewValue, (double)(e.TrackLength));
+			return SliderUtility.ConvertCurvedValueToPosition2(e.NewValue, e.TrackLength);
 		}
 
 		double MixLevelSlider_ProcessThumbPosition(object sender, Camel.Controls.ProcessThumbPositionEventArgs e)
 		{
-			return SliderUtility.ConvertCurvedValueToPosition1(e.NewValue, (double)(e.TrackLength));
+			return SliderUtility.ConvertCurvedValueToPosition1(e.NewValue, e.TrackLength);
 		}
 
 		double MixLevelSlider_ProcessNewValue(object sender, Camel.Controls.ProcessNewValueEventArgs e)
 		{
-			return SliderUtility.ConvertPositionToCurvedValue1((double)(e.Current), (double)(e.Length));
+			return SliderUtility.ConvertPositionToCurvedValue1(e.Current, e.Length);
 		}
 
 		string MixLevelSlider_ConvertValueToText(object sender, Camel.Controls.ConvertValueToTextEventArgs e)
