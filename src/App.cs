@@ -158,9 +158,9 @@ namespace Camel
                 string url = LocalizeString.AppNewVersionTxtURL;
                 // The application check compares against this program's own assembly version, not
                 // the device firmware.
-                string curFirmVersionString = App.ResourceAssembly.GetName().Version.ToString();
+                string curAppVersionString = App.ResourceAssembly.GetName().Version.ToString();
 
-                UpdateChecker.SharedUpdateChecker.StartUpdateCheck( url, curFirmVersionString );
+                UpdateChecker.SharedUpdateChecker.StartUpdateCheck( url, curAppVersionString );
             }
         }
 

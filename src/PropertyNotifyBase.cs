@@ -29,7 +29,7 @@ namespace Camel
         {
             // With the Conditional attribute, calls to this method are dropped from builds without
             // DEBUG.
-            var myIndex = TypeDescriptor.GetProperties(this)[propertyName];
+            var property = TypeDescriptor.GetProperties(this)[propertyName];
         }
 
         /// <summary>
@@ -46,8 +46,7 @@ namespace Camel
             var handler = this.PropertyChanged;
             if (handler != null)
             {
-                var ev = new PropertyChangedEventArgs(propertyName);
-                handler(this, ev);
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }

@@ -73,9 +73,7 @@ namespace Camel {
             RequestComposite composite = (RequestComposite)asyncRes.AsyncState;
 
             try {
-                WebResponse response = composite.request.EndGetResponse(asyncRes);
-
-                composite.response = response;
+                composite.response = composite.request.EndGetResponse(asyncRes);
                 composite.bufStream = new MemoryStream();
                 composite.buffer = new byte[1024];
                 // Reads the body in 1024-byte chunks and collects them in bufStream until EndRead
