@@ -41,11 +41,11 @@ namespace Tests
             // The dispatcher stays unset under Mono, so the ID reply is never posted to the UI
             // thread: the test does its part, signalling the waiting ID request and, once the dump
             // request is out, releasing the send semaphore as the posted result would.
-            Until(() => standin_message_count(0x01) > 0);
+            Until(() => standin_message_count((int)UnivSysExSubID_t.UNIV_SYS_EX_SUB_ID_ID_REQUEST) > 0);
             Private<CyvaVik.MIDIOut.MIDIOutputPortHandle>("_handleOut").Signal();
-            Until(() => standin_message_count(0x29) > 0);
-            IdRequests = standin_message_count(0x01);
-            DumpRequests = standin_message_count(0x29);
+            Until(() => standin_message_count((int)FunctionCode_t.FUNC_CODE_EDIT_BUF_DUMP_REQ) > 0);
+            IdRequests = standin_message_count((int)UnivSysExSubID_t.UNIV_SYS_EX_SUB_ID_ID_REQUEST);
+            DumpRequests = standin_message_count((int)FunctionCode_t.FUNC_CODE_EDIT_BUF_DUMP_REQ);
             Private<Semaphore>("_semaphore").Release();
         }
 
@@ -232,14 +232,14 @@ namespace Tests
         public void MemoryParametersReachTheDeviceAsOneEditBuffer()
         {
             MixerParameter.SetInputGain(0, 11);
-            MixerParameter.SetMixerSection(9);
+            MixerParameter.SetMixerSection((int)MixerSection.ADAT78);
             MixerParameter.SetPlaybackPan(18, 77);
             MixerParameter.SetMasterLevel(9, 500);
             MixerParameter.SetPhone2AssignedNumber(2);
 
             MIDIManager.SendMemoryParameters();
 
-            Assert.True(StandInDevice.Until(() => StandInDevice.standin_message_count(0x28) == 1));
+            Assert.True(StandInDevice.Until(() => StandInDevice.standin_message_count((int)FunctionCode_t.FUNC_CODE_EDIT_BUF_DUMP) == 1));
             Assert.Equal(11, StandInDevice.standin_get_param((int)Section.PREAMP, 0, (int)PrmPreAmp.GAIN));
             Assert.Equal(77, StandInDevice.standin_get_param((int)Section.PLAYBACK_ADAT78, 19, (int)PrmPlayback.PAN));
             Assert.Equal(500, StandInDevice.standin_get_param((int)Section.MASTER, 9, (int)PrmMaster.LEVEL));
@@ -252,9 +252,9 @@ namespace Tests
             MixerParameter.SetMixerInputSolo(Section.INPUT_SPDIF, 17, 1);
             MixerParameter.SetPlaybackMixLevel(Section.PLAYBACK_SPDIF, 0, 123);
 
-            MIDIManager.SendMixerSectionParameters(5);
+            MIDIManager.SendMixerSectionParameters((int)MixerSection.SPDIF);
 
-            Assert.True(StandInDevice.Until(() => StandInDevice.standin_message_count(0x28) == 1));
+            Assert.True(StandInDevice.Until(() => StandInDevice.standin_message_count((int)FunctionCode_t.FUNC_CODE_EDIT_BUF_DUMP) == 1));
             Assert.Equal(1, StandInDevice.standin_get_param((int)Section.INPUT_SPDIF, 17, (int)PrmInput.SOLO));
             Assert.Equal(123, StandInDevice.standin_get_param((int)Section.PLAYBACK_SPDIF, 0, (int)PrmPlayback.LEVEL));
             Assert.Equal(-1, StandInDevice.standin_get_param((int)Section.INPUT_MAIN, 0, (int)PrmInput.PAN));
@@ -276,7 +276,7 @@ namespace Tests
                 // The connect exchange ends once the device has taken the dump request.
                 StandInDevice.Until(() => StandInDevice.Private<object>("_currentState").ToString() == "CommStateIdle");
                 m.SendSysexIDRequest(null, null, null);
-                Assert.True(StandInDevice.Until(() => StandInDevice.standin_message_count(0x01) > 1));
+                Assert.True(StandInDevice.Until(() => StandInDevice.standin_message_count((int)UnivSysExSubID_t.UNIV_SYS_EX_SUB_ID_ID_REQUEST) > 1));
 
                 var watch = System.Diagnostics.Stopwatch.StartNew();
                 m.Disconnect();

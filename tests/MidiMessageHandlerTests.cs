@@ -17,12 +17,12 @@ namespace Tests
     /// </summary>
     public class MidiMessageHandlerTests
     {
-        private readonly MIDIMessageHandler_Windows handler = MIDIMessageHandlerFactory.CreateHandler(108);
+        private readonly MIDIMessageHandler_Windows handler = MIDIMessageHandlerFactory.CreateHandler(SysExConst.ZM_DEVICE_ID_D268);
 
         public MidiMessageHandlerTests()
         {
             // Other tests leave another output bus chosen; these read the main out.
-            MixerParameter.SetMixerSection(0);
+            MixerParameter.SetMixerSection((int)Camel.MixerSection.MainOut);
         }
 
         private static readonly byte[] IdentityReply =
@@ -124,7 +124,7 @@ namespace Tests
             Assert.Equal(SysExType_t.SYS_EX_TYPE_UNIV_NON_RT, handler.AnalyzeSysExType(IdentityReply, 0, length, ref status));
             Assert.Equal(UnivSysExSubID_t.UNIV_SYS_EX_SUB_ID_ID_REPLY, handler.AnalyzeUniversalSysExSubID(IdentityReply, 0, length, ref status));
             DeviceInfo_t info = handler.AllocateDeviceInfo(IdentityReply, 0, length);
-            Assert.Equal(108, info.deviceID);
+            Assert.Equal(SysExConst.ZM_DEVICE_ID_D268, info.deviceID);
             Assert.Equal("1.00", info.versionStr);
             Assert.Equal(1.0f, info.version);
 
@@ -142,7 +142,7 @@ namespace Tests
             ushort count = handler.GetNumberOfReceivedGlobalSetting((ushort)data.Length);
             Assert.Equal(66, count);
 
-            MixerParameter.SetMixerSection(3);
+            MixerParameter.SetMixerSection((int)Camel.MixerSection.LineOut56);
             MainViewModel.Instance.ReceiveGlobalSetting(handler.AllocateGlobalSetting(data.Skip(5).ToArray(), count));
             Assert.Equal(4500, MainViewModel.Instance.LevelMeterValue[45]);
             Assert.Equal(5200, MainViewModel.Instance.LevelMeterValue[46]);   // the chosen bus's pair
