@@ -173,7 +173,7 @@ namespace Camel
                     CheckFirmwareUpdate();
                 }
 
-                mainViewModel.ConnectionSteteChanged();
+                mainViewModel.ConnectionStateChanged();
             }
             else { // ユーザに状態を知らせる.
                 UpdatedUIAfterConnectionChanged();
@@ -186,7 +186,7 @@ namespace Camel
 
         // ユーザに状態を知らせる.
         private void UpdatedUIAfterConnectionChanged() {
-            mainViewModel.ConnectionSteteChanged();
+            mainViewModel.ConnectionStateChanged();
             MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
             if (mainWindow != null)
             {
@@ -268,7 +268,7 @@ namespace Camel
                     // The reservation is cleared before the check starts, so it runs only once.
                     reserveFirmwareUpdateCheck = false;
                     string url = LocalizeString.FirmNewVersionTxtURL_UAC_8;
-                    string curFirmVersionString = MIDIManager.DeviveVersionString;
+                    string curFirmVersionString = MIDIManager.DeviceVersionString;
 
                     UpdateChecker.SharedUpdateChecker.StartUpdateCheck( url, curFirmVersionString );
                 }
@@ -331,7 +331,7 @@ namespace Camel
                 // WindowClosed starts it once that notice closes, so the two notices never appear
                 // together.
                 string url = LocalizeString.FirmNewVersionTxtURL_UAC_8;
-                string curFirmVersionString = MIDIManager.DeviveVersionString;
+                string curFirmVersionString = MIDIManager.DeviceVersionString;
 
                 UpdateChecker.SharedUpdateChecker.StartUpdateCheck( url, curFirmVersionString );
             }
@@ -392,7 +392,7 @@ namespace Camel
 
                 // The UI is refreshed so it shows the disconnected state before the machine
                 // sleeps.
-                mainViewModel.ConnectionSteteChanged();
+                mainViewModel.ConnectionStateChanged();
             }
         }
 

@@ -10,7 +10,7 @@ namespace Camel
         public const string AppName = "UAC-8 MixEfx";
         public const string SettingFileFolderName = "UAC-8 MixEfx";
         public const string SettingFileName = "ParamSettings.xml";
-        public const string ConfigrationFileName = "AppConfig.xml";
+        public const string ConfigurationFileName = "AppConfig.xml";
 
         /// <summary>
         /// WPF pack URI into this assembly's resources. The segment "UAC-8 MixEfx" must match the

@@ -162,7 +162,7 @@ namespace Camel
         /// Finds an open window by its Tag. A window whose Tag is not this key is not found, and a
         /// second one opens.
         /// </summary>
-        private bool WindowOpend(string key)
+        private bool WindowOpened(string key)
         {
             foreach (Window window in Application.Current.Windows)
             {
@@ -178,7 +178,7 @@ namespace Camel
         }
         private void AboutMenu_Click(object sender, RoutedEventArgs e)
         {
-            if (WindowOpend("About"))
+            if (WindowOpened("About"))
                 return;
 
             AboutWindow window = new AboutWindow();
@@ -187,7 +187,7 @@ namespace Camel
 
         private void SettingMenu_Click(object sender, RoutedEventArgs e)
         {
-            if (WindowOpend("Preferences"))
+            if (WindowOpened("Preferences"))
                 return;
 
             SettingWindow window = new SettingWindow();
@@ -210,7 +210,7 @@ namespace Camel
                 item.IsChecked = false;
                 item.IsEnabled = false;
             }
-            ViewModel.MainViewModel.Instance.ConnectionSteteChanged();
+            ViewModel.MainViewModel.Instance.ConnectionStateChanged();
         }
         private void DeviceMenu_click(object sender, RoutedEventArgs e)
         {

@@ -66,20 +66,20 @@ namespace Camel.Controls
         }
     }
     /// <summary>
-    /// CurrrentValue is the slider's Value before the typed text is applied.
+    /// CurrentValue is the slider's Value before the typed text is applied.
     /// </summary>
     public class ConvertTextToValueEventArgs : EventArgs
     {
         public string NewText { get; private set; }
-        public double CurrrentValue { get; private set; }
+        public double CurrentValue { get; private set; }
 
         public ConvertTextToValueEventArgs()
         {
             this.NewText = null;
         }
-        public ConvertTextToValueEventArgs(double currrentValue, string newText)
+        public ConvertTextToValueEventArgs(double currentValue, string newText)
         {
-            this.CurrrentValue = currrentValue;
+            this.CurrentValue = currentValue;
             this.NewText = newText;
         }
     }
@@ -474,7 +474,7 @@ namespace Camel.Controls
             new PropertyMetadata(MixerSliderType.Circular,
                 (d, e) =>
                 {
-                    (d as MixerSlider).SetupSliderHnadler((MixerSliderType)e.NewValue);
+                    (d as MixerSlider).SetupSliderHandler((MixerSliderType)e.NewValue);
                     (d as MixerSlider).InvalidateVisual();
                 }));
 
@@ -493,12 +493,12 @@ namespace Camel.Controls
             currentPosition = 0;
             // Needed because the SliderType callback runs only on change, so the default Circular
             // type would otherwise leave no handler.
-            this.SetupSliderHnadler(MixerSliderType.Circular);
+            this.SetupSliderHandler(MixerSliderType.Circular);
             this.IsEnabledChanged += MixerSlider_IsEnabledChanged;
             this.ValueChanged += MixerSlider_ValueChanged;
         }
 
-        private void SetupSliderHnadler(MixerSliderType type)
+        private void SetupSliderHandler(MixerSliderType type)
         {
             switch (type)
             {

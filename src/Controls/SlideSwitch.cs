@@ -148,16 +148,16 @@ namespace Camel.Controls
         // Thumb領域
         private Rect thumbRect;
 
-        private void UpdateStateWithPosition(Point postiion)
+        private void UpdateStateWithPosition(Point position)
         {
             SwitchState s;
 
             // 座標よりスイッチの位置を計算
-            if (postiion.X > this.ActualWidth * 2 / 3)
+            if (position.X > this.ActualWidth * 2 / 3)
             {
                 s = SwitchState.Right;
             }
-            else if (postiion.X > this.ActualWidth * 1 / 3)
+            else if (position.X > this.ActualWidth * 1 / 3)
             {
                 s = SwitchState.Center;
             }

@@ -76,7 +76,7 @@ namespace CyvaVik
         private ReceiveEditBufferDelegate _rcvEditBufferBlock;
 
         //コンプリート処理ブロック
-        private ReceiveCompletionDelegate _asyncCompletinBlock;
+        private ReceiveCompletionDelegate _asyncCompletionBlock;
 
         #endregion
 
@@ -180,7 +180,7 @@ namespace CyvaVik
             _rcvParamChangeDelegate = null;
             _rcvDeviceInfoBlock = null;
             _rcvEditBufferBlock = null;
-            _asyncCompletinBlock = null;
+            _asyncCompletionBlock = null;
 
             // セマフォ初期化
             _semaphore = new Semaphore(1, 1);
@@ -789,20 +789,20 @@ namespace CyvaVik
 
                 MIDIPacket_t packet = _messageHandler.AllocateEditBufferDumpRequestMessage();
 
-                // _asyncCompletinBlock is shared by all async senders. It is assigned only after
+                // _asyncCompletionBlock is shared by all async senders. It is assigned only after
                 // _semaphore is held, so it still holds this caller's completion when the callback
                 // reads it.
-                _asyncCompletinBlock = completion;
+                _asyncCompletionBlock = completion;
 
                 rval = _handleOut.SendAsyncSysexMessage(packet.data, 5000, new MIDIOut.MIDIOutputPortHandle.MIDICompletionDelegate(() =>
                 {
                     if (_mainThreadDispatcher != null)
                     {
-                        if (_asyncCompletinBlock != null)
+                        if (_asyncCompletionBlock != null)
                         {
                             // With no dispatcher the completion is skipped, but _semaphore is
                             // still released.
-                            _mainThreadDispatcher.BeginInvoke(_asyncCompletinBlock);
+                            _mainThreadDispatcher.BeginInvoke(_asyncCompletionBlock);
                         }
                     }
 
@@ -926,16 +926,16 @@ namespace CyvaVik
 
                 MIDIPacket_t packet = _messageHandler.AllocateParameterChangeMessage(section, channel, param, value);
 
-                _asyncCompletinBlock = completion;
+                _asyncCompletionBlock = completion;
 
                 //ここからデバイスにMIDI送信
                 rval = _handleOut.SendAsyncSysexMessage(packet.data, 5000, new MIDIOut.MIDIOutputPortHandle.MIDICompletionDelegate(() =>
                {
                     if (_mainThreadDispatcher != null)
                     {
-                        if (_asyncCompletinBlock != null)
+                        if (_asyncCompletionBlock != null)
                         {
-                            _mainThreadDispatcher.BeginInvoke(_asyncCompletinBlock);
+                            _mainThreadDispatcher.BeginInvoke(_asyncCompletionBlock);
                         }
                     }
 
@@ -976,15 +976,15 @@ namespace CyvaVik
                 // FACTORY_RESET parameter, value 0. _currentState stays Idle during this call.
                 MIDIPacket_t packet = _messageHandler.AllocateParameterChangeMessage((byte)Section.CONTROL, 0, (byte)PrmControl.FACTORY_RESET, 0);
 
-                _asyncCompletinBlock = completion;
+                _asyncCompletionBlock = completion;
 
                 rval = _handleOut.SendAsyncSysexMessage(packet.data, 5000, new MIDIOut.MIDIOutputPortHandle.MIDICompletionDelegate(() =>
                 {
                     if (_mainThreadDispatcher != null)
                     {
-                        if (_asyncCompletinBlock != null)
+                        if (_asyncCompletionBlock != null)
                         {
-                            _mainThreadDispatcher.BeginInvoke(_asyncCompletinBlock);
+                            _mainThreadDispatcher.BeginInvoke(_asyncCompletionBlock);
                         }
                     }
 
@@ -1021,15 +1021,15 @@ namespace CyvaVik
 
                 MIDIPacket_t packet = _messageHandler.AllocateEditBufferMessage(editBuffer);
 
-                _asyncCompletinBlock = completion;
+                _asyncCompletionBlock = completion;
 
                 rval = _handleOut.SendAsyncSysexMessage(packet.data, 5000, new MIDIOut.MIDIOutputPortHandle.MIDICompletionDelegate(() =>
                {
                     if (_mainThreadDispatcher != null)
                     {
-                        if (_asyncCompletinBlock != null)
+                        if (_asyncCompletionBlock != null)
                         {
-                            _mainThreadDispatcher.BeginInvoke(_asyncCompletinBlock);
+                            _mainThreadDispatcher.BeginInvoke(_asyncCompletionBlock);
                         }
                     }
 
@@ -1136,7 +1136,7 @@ namespace CyvaVik
         /// <summary>
         /// ユーザのアプリケーションは、このIDを使用して、アプリケーションを制御できる。
         /// </summary>
-        public static String DeviveVersionString { get; set; }
+        public static String DeviceVersionString { get; set; }
 
 
         /// <summary>
@@ -1455,7 +1455,7 @@ namespace CyvaVik
                     SetMIDIMessageHandler(deviceInfo.deviceID);
 
                     // バージョン情報のコードを設定
-                    DeviveVersionString = deviceInfo.versionStr;
+                    DeviceVersionString = deviceInfo.versionStr;
 
                     // The handler and the version string are set before ConnectionChanged(true),
                     // so listeners already see the reported device's values.
@@ -2250,7 +2250,7 @@ namespace CyvaVik
 
         public delegate void ReceiveEditBufferDelegate(EditBuffer_t editBuffer);
 
-        public delegate void ReceiveGlobalSettingDelegate(GlobalSetting_t globaSetting);
+        public delegate void ReceiveGlobalSettingDelegate(GlobalSetting_t globalSetting);
 
         public delegate void ReceiveParamChangeDelegate(EditBufferUnit_t editBufferUnit);
 

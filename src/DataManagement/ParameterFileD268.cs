@@ -15,14 +15,14 @@ namespace Camel.DataManagement
         // ファイルのバージョン
         private const string FileVersion = "1.0";
         // ファイル名
-        private const string filaNeme = "MixSetting.uac8";
+        private const string fileName = "MixSetting.uac8";
         // XML要素名
         private const string NameOfD268 = "UAC-8";
 
         /// <summary>
         /// パラメータファイルの名前を返す。パラメータファイルの名前は一定。
         /// </summary>
-        public string FileName { get { return ParameterFileD268.filaNeme; } }
+        public string FileName { get { return ParameterFileD268.fileName; } }
 
         /// <summary>
         /// シリアライズ対象が自分自身であることを呼出元に教えるためのメソッド

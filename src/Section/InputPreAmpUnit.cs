@@ -214,7 +214,7 @@ namespace Camel.Section
         private double GainSlider_ConvertTextToValue(object sender, ConvertTextToValueEventArgs e)
         {
             if (e.NewText == "")
-                return e.CurrrentValue;
+                return e.CurrentValue;
 
             return Convert.ToDouble(e.NewText);
         }

@@ -72,7 +72,7 @@ namespace Camel.Section
 
         private double MasterLevelSlider_ConvertTextToValue(object sender, ConvertTextToValueEventArgs e)
         {
-            return SliderUtility.ConvertTextToValue(e.CurrrentValue, e.NewText);
+            return SliderUtility.ConvertTextToValue(e.CurrentValue, e.NewText);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Camel.Section
         /// </summary>
         private double EfxReternSlider_ConvertTextToValue(object sender, ConvertTextToValueEventArgs e)
         {
-            return SliderUtility.ConvertTextToValue(e.CurrrentValue, e.NewText);
+            return SliderUtility.ConvertTextToValue(e.CurrentValue, e.NewText);
         }
 
         /// <summary>

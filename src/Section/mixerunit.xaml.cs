@@ -280,7 +280,7 @@ namespace Camel.Section
 
 		double MixLevelSlider_ConvertTextToValue(object sender, Camel.Controls.ConvertTextToValueEventArgs e)
 		{
-			return SliderUtility.ConvertTextToValue(e.CurrrentValue, e.NewText);
+			return SliderUtility.ConvertTextToValue(e.CurrentValue, e.NewText);
 		}
 
 		string PanSlider_ConvertValueToText(object sender, Camel.Controls.ConvertValueToTextEventArgs e)
@@ -296,14 +296,14 @@ namespace Camel.Section
 		{
 			double result = SliderUtility.ConvertPanStringToDouble(e.NewText);
 			if (double.IsNaN(result))
-				return e.CurrrentValue;
+				return e.CurrentValue;
 
 			return result;
 		}
 
 		double EfxSendSlider_ConvertTextToValue(object sender, Camel.Controls.ConvertTextToValueEventArgs e)
 		{
-			return SliderUtility.ConvertTextToValue(e.CurrrentValue, e.NewText);
+			return SliderUtility.ConvertTextToValue(e.CurrentValue, e.NewText);
 		}
 
 		double PanSlider_ProcessNewValue(object sender, Camel.Controls.ProcessNewValueEventArgs e)

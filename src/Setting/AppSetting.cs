@@ -75,7 +75,7 @@ namespace Camel.Setting
         {
             // Null when the folder can't be made: reading then gives the defaults and writing nothing.
             string directory = ParameterFileManager.SavedDirectory();
-            return directory == null ? null : Path.Combine(directory, Constants.ConfigrationFileName);
+            return directory == null ? null : Path.Combine(directory, Constants.ConfigurationFileName);
         }
     }
 }

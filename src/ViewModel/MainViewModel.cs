@@ -156,7 +156,7 @@ namespace Camel.ViewModel
                 // Empty when no device is connected.
                 if (CanCommunication)
                 {
-                    return "Device Version." + MIDIManager.DeviveVersionString;
+                    return "Device Version." + MIDIManager.DeviceVersionString;
                 }
                 return "";
             }
@@ -183,7 +183,7 @@ namespace Camel.ViewModel
         /// On disconnect, every dialog is closed, auto gain stops, and the parameters are reset and
         /// redrawn. The last three notifications are raised for both connect and disconnect.
         /// </summary>
-        public void ConnectionSteteChanged()
+        public void ConnectionStateChanged()
         {
             if (CanCommunication == false)
             {

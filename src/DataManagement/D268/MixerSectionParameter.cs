@@ -180,7 +180,7 @@ namespace Camel.DataManagement.D268
         /// Bitmask with bit n set when channel n is soloed; for example, 0x5 means channels 0 and
         /// 2.
         /// </summary>
-        public uint GetSoloFrags()
+        public uint GetSoloFlags()
         {
             return soloFlags;
         }

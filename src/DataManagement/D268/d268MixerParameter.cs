@@ -279,8 +279,8 @@ namespace Camel.DataManagement.D268
             Instance.Mixer.Playback.Output[(byte)section & 15].MixerUnits[ch].Mute = mute;
         }
 
-        public static uint GetMixerInputSoloFlags() { return Instance.Mixer.Input.Output[GetMixerSection()].GetSoloFrags(); }
-        public static uint GetMixerPlaybackSoloFlags() { return Instance.Mixer.Playback.Output[GetMixerSection()].GetSoloFrags(); }
+        public static uint GetMixerInputSoloFlags() { return Instance.Mixer.Input.Output[GetMixerSection()].GetSoloFlags(); }
+        public static uint GetMixerPlaybackSoloFlags() { return Instance.Mixer.Playback.Output[GetMixerSection()].GetSoloFlags(); }
 
         public static bool SoloEnabledOnInputMixer(int ch, bool IsStereo)
         {
@@ -307,7 +307,7 @@ namespace Camel.DataManagement.D268
         public static ushort GetMixerInputSolo(int ch) { return Instance.Mixer.Input.Output[GetMixerSection()].MixerUnits[ch].Solo; }
         public static ushort GetMixerInputSolo(Camel.MIDI.Section section, int ch) { return Instance.Mixer.Input.Output[(byte)section & 15].MixerUnits[ch].Solo; }
         /// <summary>
-        /// The unit's Solo value and the output's solo flag set are written together. GetSoloFrags
+        /// The unit's Solo value and the output's solo flag set are written together. GetSoloFlags
         /// and the SoloEnabled queries read the flags, so updating only one side would leave them
         /// out of step.
         /// </summary>
